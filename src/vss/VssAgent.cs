@@ -1,0 +1,1683 @@
+using RalraLin.BackupAgent.vss.Events;
+using RalraLin.BackupAgent.win32.kernel32;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Alphaleonis.Win32.Vss;
+using FILETIME = System.Runtime.InteropServices.ComTypes.FILETIME;
+
+namespace RalraLin.BackupAgent.vss
+{
+	/// <summary>
+	/// Drives one VSS backup. Call initialize first, then choose a writer (prepareVssWriter) or set
+	/// FileBackup and add patterns. Then call createSnapshot and run prepareBackupFileList
+	/// alongside copyTo. Finally call deleteSnapshot and Dispose.
+	/// </summary>
+	public class VssAgent : IDisposable
+	{
+		private const int minFileLimit = 10000;
+		private const int maxFileLimit = 50000;
+		private List<ComponentInfo> componentInfoList;
+		private bool fileBackup;
+		public List<VssFileInfo> fileList;
+		private Hashtable mirrorMap;
+		private List<string> toBeDeletedDirectories;
+		private List<string> toBeDeletedFiles;
+		private List<string> patternList;
+		private bool snapshotsDeleted;
+		private long totalBackupSize;
+		private List<string> volumeList;
+		private Hashtable volumeMap;
+		private IVssBackupComponents vssBackup;
+		public bool iterationComplete;
+		public bool iterationStarted;
+		public int prefixLength;
+		private long deletedCount;
+		private long skippedCount;
+		private long newCount;
+		private long changedCount;
+		private long totalCount;
+		private long sameCount;
+		private long errorCount;
+		public event VssComponentAddStatusHandler EventComponentAddStatus;
+		public event VssSetComponentBackupStatusHandler EventComponentBackupStatus;
+		public event VssComponentFileInfoHandler EventComponentFileFound;
+		public event VssComponentFoundHandler EventComponentFound;
+		public event VssFileIOHandler EventFileIO;
+		public event VssWarningHandler EventWarning;
+		public event VssWriterFoundHandler EventWriterFound;
+
+		/// <summary>
+		/// Records a component for the snapshot and reports whether it was taken or which parent
+		/// already covers it.
+		/// </summary>
+		private void addComponent(ComponentInfo info, bool selectable)
+		{
+			if (!selectable)
+			{
+				foreach (ComponentInfo componentInformation in this.componentInfoList)
+				{
+					// A non-selectable component is left out when its logical path starts with
+					// that of an already added component. The outcome therefore depends on the
+					// order in which components arrive.
+					if (info.LogicalPath.StartsWith(componentInformation.LogicalPath))
+					{
+						if (this.EventComponentAddStatus != null)
+						{
+							this.EventComponentAddStatus(this, new ComponentAddStatusArgs(info.ComponentName, componentInformation.ComponentName, false));
+						}
+						return;
+					}
+				}
+			}
+			if (this.EventComponentAddStatus != null)
+			{
+				this.EventComponentAddStatus(this, new ComponentAddStatusArgs(info.ComponentName, info.LogicalPath, true));
+			}
+			this.componentInfoList.Add(info);
+		}
+
+		/// <summary>
+		/// destinationPath is the backup root. Each queued entry goes to root plus drive letter
+		/// plus the source path. A failure on one entry counts it as skipped and moves on to the
+		/// next.
+		/// </summary>
+		public void copyTo(string destinationPath)
+		{
+			string str = "";
+			try
+			{
+				FileInfo fileInfo = new FileInfo(destinationPath);
+				string fullName = fileInfo.FullName;
+				string str1 = "";
+				string str2 = "";
+				long num = (long)0;
+				// Runs as the consumer of the queue that iterateFiles fills. Entries are taken
+				// from the front, so files are copied in discovery order, and the loop ends as
+				// soon as the queue is momentarily empty.
+				while (this.fileList.Count > 0)
+				{
+					VssFileInfo item;
+					try
+					{
+						item = this.fileList[0];
+						this.fileList.RemoveAt(0);
+						if (item != null)
+						{
+							Console.WriteLine(string.Concat("Processing ", item.Name));
+						}
+						else
+						{
+							continue;
+						}
+					}
+					catch (Exception exception1)
+					{
+						Exception exception = exception1;
+						BackupAgent.logEvent(EventLogEntryType.Error, string.Concat(new object[] { str, "jdoe..fileList.Count=", this.fileList, ",", exception.Message, "\n", exception.StackTrace, "\n", exception.Source }));
+						break;
+					}
+					if (item == null)
+					{
+						break;
+					}
+					num++;
+					try
+					{
+						str1 = string.Concat(item.FilePath, "\\", item.Name);
+						// Each pass starts again from the backup root, so the target path never
+						// carries over from the previous entry.
+						str2 = fullName ?? "";
+						if (str2[str2.Length - 1] != '\\')
+						{
+							str2 = string.Concat(str2, "\\");
+						}
+						foreach (object value in this.volumeMap.Values)
+						{
+							VolumeMap volumeMa = (VolumeMap)value;
+							if (!str1.StartsWith(volumeMa.ShadowPath))
+							{
+								continue;
+							}
+							string str3 = str1 ?? "";
+							// Maps a shadow path back to a drive-letter folder under the
+							// destination. For example,
+							// "\\?\GLOBALROOT\Device\HarddiskVolumeShadowCopy1\Windows\a.txt" on
+							// volume "C:\" becomes "C\Windows\a.txt" appended to the destination
+							// folder.
+							str3 = str3.Replace(volumeMa.ShadowPath, volumeMa.Name.Substring(0, 1));
+							str2 = string.Concat(str2, str3);
+							break;
+						}
+						if (this.createDirectories(str2))
+						{
+							// Directory entries only need their folder created by
+							// createDirectories. Copying applies to files alone.
+							if (!item.isDirectory)
+							{
+								this.syncFileCopy(item, str2);
+							}
+							int num1 = str2.LastIndexOf("\\");
+							if (num1 != -1)
+							{
+								str2 = str2.Substring(0, num1);
+							}
+							num1 = str1.LastIndexOf("\\");
+							if (num1 != -1)
+							{
+								str1 = str1.Substring(0, num1);
+							}
+						}
+					}
+					catch (Exception exception3)
+					{
+						Exception exception2 = exception3;
+						Console.WriteLine(string.Concat("jdoe=", exception2.Message));
+						Console.WriteLine(exception2.Source);
+						Console.WriteLine(exception2.StackTrace);
+						BackupAgent.logEvent(EventLogEntryType.Warning, string.Concat(new string[] { exception2.Message, "\n", exception2.StackTrace, "\n", exception2.Source }));
+						if (this.EventWarning != null)
+						{
+							this.EventWarning(this, string.Format("Copy {0} to {1} failed: {3}:{2}", new object[] { str1, str2, exception2.Message, exception2.GetType().ToString() }), new object[0]);
+						}
+						this.skippedCount = this.skippedCount + (long)1;
+					}
+				}
+			}
+			catch (Exception exception5)
+			{
+				Exception exception4 = exception5;
+				Console.WriteLine(string.Concat("jdoe2=", exception4.Message));
+				Console.WriteLine(exception4.StackTrace);
+				BackupAgent.logEvent(EventLogEntryType.Error, string.Concat(new string[] { str, "jdoe2", exception4.Message, "\n", exception4.StackTrace, "\n", exception4.Source }));
+			}
+		}
+
+		/// <summary>
+		/// Creates every folder level of destination, one at a time, up to the last backslash.
+		/// Returns false and raises a warning at the first level that cannot be created.
+		/// </summary>
+		private bool createDirectories(string destination)
+		{
+			int num;
+			// Starts searching after the first three characters so that the drive root such as
+			// "C:\" is never passed to CreateDirectoryW.
+			int num1 = 3;
+			do
+			{
+				num = destination.IndexOf('\\', num1);
+				if (num == -1)
+				{
+					break;
+				}
+				// The long-path form lets levels beyond the normal path length limit be created.
+				string str = Util.convertLongPath(destination.Substring(0, num));
+				// Skips the "\\server" stem of a UNC path. Only paths whose last backslash sits at
+				// index 1 are skipped, since such a prefix cannot be created as a directory.
+				if (!str.StartsWith("\\\\") || str.LastIndexOf("\\") != 1)
+				{
+					bool flag = Kernel32.CreateDirectoryW(str, IntPtr.Zero);
+					if (!flag)
+					{
+						int lastWin32Error = Marshal.GetLastWin32Error();
+						int hRForLastWin32Error = Marshal.GetHRForLastWin32Error();
+						// Error 183 (already exists) is the normal case for every level that was
+						// created earlier, so it is not treated as a failure.
+						if (lastWin32Error != 183)
+						{
+							Exception exceptionForHR = Marshal.GetExceptionForHR(hRForLastWin32Error);
+							if (this.EventWarning != null)
+							{
+								this.EventWarning(this, string.Format("Could not create directory [{0}]: {1}:{2}", str, exceptionForHR.GetType().ToString(), exceptionForHR.Message), new object[0]);
+							}
+							bool flag1 = false;
+							return flag1;
+						}
+					}
+				}
+				if (destination.Length <= num + 1)
+				{
+					break;
+				}
+				num1 = destination.IndexOf("\\", num + 1);
+			}
+			while (num1 >= 0);
+			return true;
+		}
+
+		/// <summary>
+		/// Starts the snapshot set, adds each volume, registers the chosen components, sets the
+		/// backup state, prepares writers and takes the snapshot, in that order. Each step depends
+		/// on the one before it.
+		/// </summary>
+		public void createSnapshot(VssBackupType backupType)
+		{
+			try
+			{
+				this.vssBackup.StartSnapshotSet();
+			}
+			catch (Exception exception)
+			{
+				throw new Exception(string.Format("Start snapshot failed[{1}:{0}]", exception.Message, exception.GetType().ToString()));
+			}
+			try
+			{
+				foreach (string str in this.volumeList)
+				{
+					VolumeMap volumeMap = new VolumeMap()
+					{
+						Name = str,
+						SnapshotId = this.vssBackup.AddToSnapshotSet(str, new Guid("{b5946137-7b9f-4925-af80-51abd60b20d5}"))
+					};
+					this.volumeMap[str] = volumeMap;
+				}
+			}
+			catch (Exception exception1)
+			{
+				// Once the snapshot set has been started, every failure aborts the backup before
+				// rethrowing. This keeps the VSS session from being left half-prepared.
+				this.vssBackup.AbortBackup();
+				throw new Exception(string.Format("Failed to add volume to snapshot [{1}:{0}]", exception1.Message, exception1.GetType().ToString()));
+			}
+			try
+			{
+				foreach (ComponentInfo componentInformation in this.componentInfoList)
+				{
+					this.vssBackup.AddComponent(componentInformation.InstanceId, componentInformation.WriterId, componentInformation.ComponentType, componentInformation.LogicalPath, componentInformation.ComponentName);
+				}
+			}
+			catch (Exception exception2)
+			{
+				this.vssBackup.AbortBackup();
+				throw new Exception(string.Format("Add component failed [{1}:{0}]", exception2.Message, exception2.GetType().ToString()));
+			}
+			try
+			{
+				// Selects component mode with bootable system state and no partial file support.
+				// The backupType passed by the caller is handed on unchanged.
+				this.vssBackup.SetBackupState(true, true, backupType, false);
+			}
+			catch (Exception exception3)
+			{
+				this.vssBackup.AbortBackup();
+				throw new Exception(string.Format("Setting backup state failed [{1}:{0}]", exception3.Message, exception3.GetType().ToString()));
+			}
+			try
+			{
+				using (IVssAsync vssAsync = this.vssBackup.PrepareForBackup())
+				{
+                    vssAsync.Wait();
+				}
+			}
+			catch (Exception exception4)
+			{
+				this.vssBackup.AbortBackup();
+				throw new Exception(string.Format("Preparing for backup failed [{1}:{0}]", exception4.Message, exception4.GetType().ToString()));
+			}
+			using (IVssAsync vssAsync1 = this.vssBackup.DoSnapshotSet())
+			{
+                vssAsync1.Wait();
+			}
+			// The device path of each shadow copy exists only after DoSnapshotSet.
+			// prepareBackupFileList relies on ShadowPath, so it must run after this method.
+			foreach (object key in this.volumeMap.Keys)
+			{
+				VolumeMap snapshotId = null;
+				object item = this.volumeMap[key];
+				if (item != null)
+				{
+					snapshotId = (VolumeMap)item;
+				}
+				VssSnapshotProperties snapshotProperty = this.vssBackup.GetSnapshotProperties(snapshotId.SnapshotId);
+				snapshotId.ShadowPath = snapshotProperty.SnapshotDeviceObject;
+			}
+		}
+
+		/// <summary>
+		/// Deletes a folder and everything below it. Returns false instead of throwing when the
+		/// delete fails.
+		/// </summary>
+		private bool deleteDirectory(string directoryPath)
+		{
+			directoryPath = Util.convertLongPath(directoryPath);
+			Console.WriteLine("Deleting directory " + directoryPath);
+			bool flag = true;
+			try
+			{
+				DirectoryInfo directoryInfo = new DirectoryInfo(directoryPath);
+				directoryInfo.Delete(true);
+			}
+			catch (Exception exception)
+			{
+				flag = false;
+				Console.WriteLine(exception.Message);
+				Console.WriteLine(exception.StackTrace);
+			}
+			return flag;
+		}
+
+		/// <summary>
+		/// Reports success or failure for every registered component, then removes all snapshots.
+		/// successValue is passed to each writer unchanged.
+		/// </summary>
+		public void deleteSnapshot(bool successValue)
+		{
+			foreach (ComponentInfo componentInformation in this.componentInfoList)
+			{
+				this.vssBackup.SetBackupSucceeded(componentInformation.InstanceId, componentInformation.WriterId, componentInformation.ComponentType, componentInformation.LogicalPath, componentInformation.ComponentName, successValue);
+				if (this.EventComponentBackupStatus == null)
+				{
+					continue;
+				}
+				this.EventComponentBackupStatus(this, new ComponentBackupStatusArgs(componentInformation.ComponentName, successValue));
+			}
+			// BackupComplete is sent only in component mode. In file mode writers are not told
+			// that the backup finished, but the snapshots are still deleted.
+			if (!this.fileBackup)
+			{
+				using (IVssAsync vssAsync = this.vssBackup.BackupComplete())
+				{
+                    vssAsync.Wait();
+				}
+			}
+			foreach (object value in this.volumeMap.Values)
+			{
+				VolumeMap volumeMa = (VolumeMap)value;
+				// Deletes each snapshot by its own id. The map is then cleared, so a second call
+				// has no snapshots left to delete.
+				this.vssBackup.DeleteSnapshot(volumeMa.SnapshotId, true);
+			}
+			this.snapshotsDeleted = true;
+			this.volumeMap.Clear();
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				// If the caller never ended the snapshot, it is closed here and reported to
+				// writers as failed. Errors are ignored so that the VSS object is still released.
+				if (!this.snapshotsDeleted)
+				{
+					this.deleteSnapshot(false);
+				}
+			}
+			catch
+			{
+			}
+			if (this.vssBackup != null)
+			{
+				// Writer metadata is freed only in component mode, matching the metadata gathered
+				// for writer selection.
+				if (!this.fileBackup)
+				{
+					this.vssBackup.FreeWriterMetadata();
+				}
+				this.vssBackup.Dispose();
+				this.vssBackup = null;
+			}
+		}
+
+		/// <summary>
+		/// Lists every writer on the system by name and id, without selecting any.
+		/// </summary>
+		public List<VssWriterInfo> getAvailableWriters()
+		{
+			List<VssWriterInfo> vssWriterInfos = new List<VssWriterInfo>();
+			using (IVssAsync vssAsync = this.vssBackup.GatherWriterMetadata())
+			{
+                vssAsync.Wait();
+			}
+			foreach (IVssExamineWriterMetadata writerMetadatum in this.vssBackup.WriterMetadata)
+			{
+				VssWriterInfo vssWriterInfo = new VssWriterInfo(writerMetadatum.WriterName, writerMetadatum.WriterId);
+				vssWriterInfos.Add(vssWriterInfo);
+			}
+			return vssWriterInfos;
+		}
+
+		/// <summary>
+		/// Collects the files, database files and log files of each component of one writer as copy
+		/// patterns, along with their volumes.
+		/// </summary>
+		private void getBackupComponents(IVssExamineWriterMetadata writerMetadata)
+		{
+			foreach (IVssWMComponent component in writerMetadata.Components)
+			{
+				ComponentInfo componentInfo = new ComponentInfo();
+				componentInfo.FileCount = component.Files.Count;
+				componentInfo.DatabaseCount = component.DatabaseFiles.Count;
+				componentInfo.LogCount = component.DatabaseLogFiles.Count;
+				componentInfo.ComponentName = component.ComponentName;
+				componentInfo.ComponentType = component.Type;
+				componentInfo.LogicalPath = component.LogicalPath;
+				componentInfo.InstanceId = writerMetadata.InstanceId;
+				componentInfo.WriterId = writerMetadata.WriterId;
+				if (this.EventComponentFound != null)
+				{
+					this.EventComponentFound(this, new ComponentFoundArgs(componentInfo, component.Selectable));
+				}
+				foreach (VssWMFileDescription file in component.Files)
+				{
+					string path = file.Path;
+					string fileSpecification = file.FileSpecification;
+					if (this.EventComponentFileFound != null)
+					{
+						this.EventComponentFileFound(this, new ComponentFileInfoArgs(componentInfo.ComponentName, ComponentFileType.File, path, fileSpecification));
+					}
+					this.storePattern(path, fileSpecification);
+				}
+				foreach (VssWMFileDescription databaseFile in component.DatabaseFiles)
+				{
+					string str = databaseFile.Path;
+					string fileSpecification1 = databaseFile.FileSpecification;
+					if (this.EventComponentFileFound != null)
+					{
+						this.EventComponentFileFound(this, new ComponentFileInfoArgs(componentInfo.ComponentName, ComponentFileType.Database, str, fileSpecification1));
+					}
+					this.storePattern(str, fileSpecification1);
+				}
+				foreach (VssWMFileDescription databaseLogFile in component.DatabaseLogFiles)
+				{
+					string path1 = databaseLogFile.Path;
+					string fileSpecification2 = databaseLogFile.FileSpecification;
+					if (this.EventComponentFileFound != null)
+					{
+						this.EventComponentFileFound(this, new ComponentFileInfoArgs(componentInfo.ComponentName, ComponentFileType.DatabaseLog, path1, fileSpecification2));
+					}
+					this.storePattern(path1, fileSpecification2);
+				}
+				this.addComponent(componentInfo, component.Selectable);
+			}
+		}
+
+		/// <summary>
+		/// Must be called before any other member. It resets all lists, maps and counters and
+		/// creates a fresh VSS backup object, so an agent instance can be reused for a new run.
+		/// </summary>
+		public void initialize()
+		{
+			this.componentInfoList = new List<ComponentInfo>();
+			this.patternList = new List<string>();
+			this.volumeList = new List<string>();
+			this.toBeDeletedFiles = new List<string>();
+			this.toBeDeletedDirectories = new List<string>();
+			this.volumeMap = new Hashtable();
+			this.fileList = new List<VssFileInfo>();
+			this.mirrorMap = new Hashtable();
+			this.snapshotsDeleted = false;
+			IVssImplementation implementation = VssUtils.LoadImplementation();
+			this.fileBackup = false;
+			this.vssBackup = implementation.CreateVssBackupComponents();
+			this.deletedCount = (long)0;
+			this.skippedCount = (long)0;
+			this.newCount = (long)0;
+			this.changedCount = (long)0;
+			this.totalCount = (long)0;
+			this.sameCount = (long)0;
+			this.errorCount = (long)0;
+			this.vssBackup.InitializeForBackup(null);
+		}
+
+		/// <summary>
+		/// Producer side of the copy queue. path is a shadow-copy search pattern whose last segment
+		/// is a wildcard. The folder part before the last backslash is kept as the file path of
+		/// each entry.
+		/// </summary>
+		private void iterateFiles(string path)
+		{
+			WIN32_FIND_DATA wINFINDDATum;
+			string str = path;
+			string str1 = "";
+			string str2 = "";
+			int num = path.LastIndexOf("\\");
+			if (num != -1)
+			{
+				str = path.Remove(num);
+			}
+			path = Util.convertLongPath(path);
+			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
+			IntPtr num1 = new IntPtr(-1);
+			// A search that cannot be opened is counted as skipped and as one more file in the
+			// total. Both counts change only when a warning handler is attached.
+			if (intPtr == num1)
+			{
+				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+				if (this.EventWarning != null)
+				{
+					this.EventWarning(this, string.Format("File iteration failed {0}: {2}:{1}", path, exceptionForHR.Message, exceptionForHR.GetType().ToString()), new object[0]);
+					this.skippedCount = this.skippedCount + (long)1;
+					this.totalCount = this.totalCount + (long)1;
+					return;
+				}
+			}
+			else
+			{
+				do
+				{
+					if (!(wINFINDDATum.cFileName != "."))
+					{
+						continue;
+					}
+					if (wINFINDDATum.cFileName == "..")
+					{
+						continue;
+					}
+					str2 = str ?? "";
+					str1 = wINFINDDATum.cFileName ?? "";
+					if (str2[str2.Length - 1] != '\\')
+					{
+						str2 = string.Concat(str2, "\\");
+					}
+					str2 = string.Concat(str2, str1);
+					// Attribute bit 16 is FILE_ATTRIBUTE_DIRECTORY. Folders are recursed into with
+					// a "\*" pattern, and only files add to totalCount and totalBackupSize.
+					if ((wINFINDDATum.dwFileAttributes & (ulong)16) == (ulong)16)
+					{
+						if (this.EventFileIO != null)
+						{
+							this.EventFileIO(this, new FileIOArgs(FileIOType.FoundFile, "", str2, null, (long)0));
+							// An empty folder has no files to carry it into the backup. It is
+							// queued as a directory entry, with a trailing backslash on its name,
+							// so that copyTo creates it.
+							if (this.isEmptyDirectory(string.Concat(str2, "\\*")))
+							{
+								VssFileInfo vssFileInfo = new VssFileInfo(string.Concat(str1, "\\"), str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), true);
+								this.fileList.Add(vssFileInfo);
+								// Once the producer has queued 50000 entries it blocks, and only
+								// the consumer draining fileList wakes it. Listing and copying
+								// must therefore run on different threads, or this wait never
+								// ends.
+								if (this.fileList.Count >= maxFileLimit)
+								{
+									this.waitForConsumption();
+								}
+							}
+						}
+						str2 = string.Concat(str2, "\\*");
+						this.iterateFiles(str2);
+					}
+					else
+					{
+						VssFileInfo vssFileInfo1 = new VssFileInfo(str1, str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), false);
+						this.fileList.Add(vssFileInfo1);
+						this.totalCount = this.totalCount + (long)1;
+						if (this.fileList.Count >= maxFileLimit)
+						{
+							this.waitForConsumption();
+						}
+						this.totalBackupSize = this.totalBackupSize + Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum);
+					}
+				}
+				while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
+				// The find handle is closed only after the whole folder, including recursion into
+				// subfolders, has been listed.
+				Kernel32.FindClose(intPtr);
+			}
+		}
+
+		private bool isEmptyDirectory(string path)
+		{
+			bool flag = true;
+			WIN32_FIND_DATA wINFINDDATum;
+			int num = path.LastIndexOf("\\");
+			if (num != -1)
+			{
+				path.Remove(num);
+			}
+			path = Util.convertLongPath(path);
+			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
+			IntPtr num1 = new IntPtr(-1);
+			if (intPtr == num1)
+			{
+				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+				if (this.EventWarning != null)
+				{
+					this.EventWarning(this, string.Format("File iteration failed {0}: {2}:{1}", path, exceptionForHR.Message, exceptionForHR.GetType().ToString()), new object[0]);
+				}
+			}
+			else
+			{
+				int num2 = 0;
+				do
+				{
+					num2++;
+					// The first two entries returned for a "folder\*" search are counted as "."
+					// and "..". A third entry means the folder has content.
+					if (num2 < 3)
+					{
+						continue;
+					}
+					flag = false;
+					break;
+				}
+				while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
+				Kernel32.FindClose(intPtr);
+			}
+			return flag;
+		}
+
+		/// <summary>
+		/// Throttles the file listing. It sleeps in 2-second steps until the consumer has brought
+		/// the queue down to minFileLimit (10000). For example, at 50000 queued entries the listing
+		/// resumes only after about 40000 have been copied.
+		/// </summary>
+		private void waitForConsumption()
+		{
+			do
+			{
+				Thread.Sleep(2000);
+			}
+			while (this.fileList.Count > minFileLimit);
+		}
+
+		private string translateToSrc(string path)
+		{
+			// Reverses the mapping made in copyTo. It strips the destination prefix and restores
+			// the colon after the drive letter. With prefixLength covering "D:\Backup\",
+			// "D:\Backup\C\Windows" gives "C:\Windows", and a bare "C" gives "C:\".
+			string str = path.Substring(this.prefixLength);
+			int num = str.IndexOf("\\");
+			if (num != -1)
+			{
+				str = string.Concat(str.Substring(0, num), ":", str.Substring(num));
+			}
+			else
+			{
+				str = string.Concat(str, ":\\");
+			}
+			return str;
+		}
+
+		/// <summary>
+		/// Walks the backup tree (path ends in "\*") and removes every file or folder whose source
+		/// counterpart no longer exists. prefixLength must be set to the length of the destination
+		/// root before the call, or translateToSrc produces wrong source paths.
+		/// </summary>
+		public void iterateFilesMirroring(string path)
+		{
+			WIN32_FIND_DATA wINFINDDATum;
+			string str = path;
+			string str1 = "";
+			string str2 = "";
+			string str3 = "";
+			int num = path.LastIndexOf("\\");
+			if (num != -1)
+			{
+				str = path.Remove(num);
+			}
+			path = Util.convertLongPath(path);
+			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
+			IntPtr num1 = new IntPtr(-1);
+			if (intPtr == num1)
+			{
+				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+				if (this.EventWarning != null)
+				{
+					this.EventWarning(this, string.Format("File iteration failed {0}: {2}:{1}", path, exceptionForHR.Message, exceptionForHR.GetType().ToString()), new object[0]);
+				}
+				this.skippedCount = this.skippedCount + (long)1;
+				return;
+			}
+			do
+			{
+				if (!(wINFINDDATum.cFileName != "."))
+				{
+					continue;
+				}
+				if (wINFINDDATum.cFileName == "..")
+				{
+					continue;
+				}
+				str2 = str ?? "";
+				str1 = wINFINDDATum.cFileName ?? "";
+				if (str2[str2.Length - 1] != '\\')
+				{
+					str2 = string.Concat(str2, "\\");
+				}
+				str2 = string.Concat(str2, str1);
+				str3 = this.translateToSrc(str2);
+				if ((wINFINDDATum.dwFileAttributes & (ulong)16) != (ulong)16)
+				{
+					IntPtr intPtr1 = Kernel32.CreateFileW(str3, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
+					if (!intPtr1.Equals(Constants.INVALID_HANDLE_VALUE))
+					{
+						Kernel32.CloseHandle(intPtr1);
+					}
+					else
+					{
+						int lastWin32Error = Marshal.GetLastWin32Error();
+						Marshal.GetHRForLastWin32Error();
+						// Only error 2 (file not found) proves the source file is gone. Any other
+						// failure, such as access denied or a sharing violation, leaves the backup
+						// copy in place.
+						if (lastWin32Error != 2)
+						{
+							continue;
+						}
+						if (this.EventFileIO != null)
+						{
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, str, "", (long)0));
+						}
+						try
+						{
+							if (!Kernel32.DeleteFileW(str2))
+							{
+								Exception exception = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+								if (this.EventWarning != null)
+								{
+									this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { str, wINFINDDATum.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
+								}
+								this.skippedCount = this.skippedCount + (long)1;
+							}
+							else
+							{
+								this.deletedCount = this.deletedCount + (long)1;
+							}
+						}
+						catch (Exception exception3)
+						{
+							Exception exception2 = exception3;
+							if (this.EventWarning != null)
+							{
+								this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { str, wINFINDDATum.cFileName, exception2.GetType().ToString(), exception2.Message }), new object[0]);
+							}
+							this.skippedCount = this.skippedCount + (long)1;
+						}
+					}
+				}
+				else
+				{
+					IntPtr intPtr2 = Kernel32.CreateFileW(str3, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
+					if (!intPtr2.Equals(Constants.INVALID_HANDLE_VALUE))
+					{
+						Kernel32.CloseHandle(intPtr2);
+						str2 = string.Concat(str2, "\\*");
+						this.iterateFilesMirroring(str2);
+					}
+					else
+					{
+						int num2 = Marshal.GetLastWin32Error();
+						Marshal.GetHRForLastWin32Error();
+						// A missing source folder causes the whole backup folder to be deleted
+						// recursively. An existing one is descended into instead.
+						if (num2 != 2)
+						{
+							continue;
+						}
+						if ((wINFINDDATum.dwFileAttributes & (ulong)16) != (ulong)16)
+						{
+							continue;
+						}
+						if (this.EventFileIO != null)
+						{
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, str, "", (long)0));
+						}
+						try
+						{
+							string str4 = Util.convertLongPath(string.Format("{0}\\{1}", str, wINFINDDATum.cFileName));
+							if (!this.deleteDirectory(str4) && this.EventWarning != null)
+							{
+								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", str, wINFINDDATum.cFileName), new object[0]);
+							}
+						}
+						catch (Exception exception5)
+						{
+							Exception exception4 = exception5;
+							if (this.EventWarning != null)
+							{
+								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { str, wINFINDDATum.cFileName, exception4.GetType().ToString(), exception4.Message }), new object[0]);
+							}
+						}
+					}
+				}
+			}
+			while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
+			Kernel32.FindClose(intPtr);
+		}
+
+		/// <summary>
+		/// For each backup folder in mirrorMap, deletes entries whose counterpart in the mapped
+		/// source folder no longer exists. Only error 2 counts as gone; any other open failure
+		/// raises a warning.
+		/// </summary>
+		public void mirror()
+		{
+			WIN32_FIND_DATA wINFINDDATum;
+			foreach (string key in this.mirrorMap.Keys)
+			{
+				string str = Util.convertLongPath(string.Format("{0}\\*", key));
+				string item = (string)this.mirrorMap[key];
+				IntPtr intPtr = Kernel32.FindFirstFileW(str, out wINFINDDATum);
+				if (intPtr.Equals(Constants.INVALID_HANDLE_VALUE))
+				{
+					Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+					if (this.EventWarning != null)
+					{
+						this.EventWarning(this, string.Format("Find file failed [{0}]: {1}:{2}", str, exceptionForHR.GetType().ToString(), exceptionForHR.Message), new object[0]);
+					}
+				}
+				else
+				{
+					do
+					{
+						if (wINFINDDATum.cFileName.Equals("."))
+						{
+							continue;
+						}
+						if (wINFINDDATum.cFileName.Equals(".."))
+						{
+							continue;
+						}
+						string str1 = string.Format("{0}\\{1}", item, wINFINDDATum.cFileName);
+						string str2 = Util.convertLongPath(string.Format("{0}\\{1}", key, wINFINDDATum.cFileName));
+						IntPtr intPtr1 = Kernel32.CreateFileW(str1, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
+						if (!intPtr1.Equals(Constants.INVALID_HANDLE_VALUE))
+						{
+							Kernel32.CloseHandle(intPtr1);
+						}
+						else
+						{
+							int lastWin32Error = Marshal.GetLastWin32Error();
+							int hRForLastWin32Error = Marshal.GetHRForLastWin32Error();
+							if (lastWin32Error != 2)
+							{
+								Exception exceptionForHR1 = Marshal.GetExceptionForHR(hRForLastWin32Error);
+								if (this.EventWarning != null)
+								{
+									this.EventWarning(this, string.Format("Mirroring [{0}] failed: {1}:{2}", str1, exceptionForHR1.GetType().ToString(), exceptionForHR1.Message), new object[0]);
+								}
+							}
+							else if ((wINFINDDATum.dwFileAttributes & (ulong)16) == (ulong)16)
+							{
+								if (this.EventFileIO != null)
+								{
+									this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, key, "", (long)0));
+								}
+								try
+								{
+									if (!this.deleteDirectory(str2) && this.EventWarning != null)
+									{
+										this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", key, wINFINDDATum.cFileName), new object[0]);
+									}
+								}
+								catch (Exception exception1)
+								{
+									Exception exception = exception1;
+									if (this.EventWarning != null)
+									{
+										this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { key, wINFINDDATum.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
+									}
+								}
+							}
+							else
+							{
+								if (this.EventFileIO != null)
+								{
+									this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, key, "", (long)0));
+								}
+								try
+								{
+									if (!Kernel32.DeleteFileW(str2))
+									{
+										Exception exception2 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+										if (this.EventWarning != null)
+										{
+											this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { key, wINFINDDATum.cFileName, exception2.GetType().ToString(), exception2.Message }), new object[0]);
+										}
+									}
+								}
+								catch (Exception exception4)
+								{
+									Exception exception3 = exception4;
+									if (this.EventWarning != null)
+									{
+										this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { key, wINFINDDATum.cFileName, exception3.GetType().ToString(), exception3.Message }), new object[0]);
+									}
+								}
+							}
+						}
+					}
+					while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
+					Kernel32.FindClose(intPtr);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Same removal as mirror, for a single backup folder dest against source folder src,
+		/// without recursing into subfolders.
+		/// </summary>
+		public void performMirror(string dest, string src)
+		{
+			WIN32_FIND_DATA wINFINDDATum;
+			string str = Util.convertLongPath(string.Format("{0}\\*", dest));
+			IntPtr intPtr = Kernel32.FindFirstFileW(str, out wINFINDDATum);
+			if (intPtr.Equals(Constants.INVALID_HANDLE_VALUE))
+			{
+				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+				if (this.EventWarning != null)
+				{
+					this.EventWarning(this, string.Format("Find file failed [{0}]: {1}:{2}", str, exceptionForHR.GetType().ToString(), exceptionForHR.Message), new object[0]);
+				}
+				return;
+			}
+			do
+			{
+				if (wINFINDDATum.cFileName.Equals("."))
+				{
+					continue;
+				}
+				if (wINFINDDATum.cFileName.Equals(".."))
+				{
+					continue;
+				}
+				string str1 = string.Format("{0}\\{1}", src, wINFINDDATum.cFileName);
+				string str2 = Util.convertLongPath(string.Format("{0}\\{1}", dest, wINFINDDATum.cFileName));
+				IntPtr intPtr1 = Kernel32.CreateFileW(str1, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
+				if (!intPtr1.Equals(Constants.INVALID_HANDLE_VALUE))
+				{
+					Kernel32.CloseHandle(intPtr1);
+				}
+				else
+				{
+					int lastWin32Error = Marshal.GetLastWin32Error();
+					int hRForLastWin32Error = Marshal.GetHRForLastWin32Error();
+					if (lastWin32Error != 2)
+					{
+						Exception exceptionForHR1 = Marshal.GetExceptionForHR(hRForLastWin32Error);
+						if (this.EventWarning != null)
+						{
+							this.EventWarning(this, string.Format("Mirroring [{0}] failed: {1}:{2}", str1, exceptionForHR1.GetType().ToString(), exceptionForHR1.Message), new object[0]);
+						}
+					}
+					else if ((wINFINDDATum.dwFileAttributes & (ulong)16) == (ulong)16)
+					{
+						if (this.EventFileIO != null)
+						{
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, dest, "", (long)0));
+						}
+						try
+						{
+							if (!this.deleteDirectory(str2) && this.EventWarning != null)
+							{
+								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", dest, wINFINDDATum.cFileName), new object[0]);
+							}
+						}
+						catch (Exception exception1)
+						{
+							Exception exception = exception1;
+							if (this.EventWarning != null)
+							{
+								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { dest, wINFINDDATum.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
+							}
+						}
+					}
+					else
+					{
+						if (this.EventFileIO != null)
+						{
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, dest, "", (long)0));
+						}
+						try
+						{
+							if (!Kernel32.DeleteFileW(str2))
+							{
+								Exception exception2 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+								if (this.EventWarning != null)
+								{
+									this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { dest, wINFINDDATum.cFileName, exception2.GetType().ToString(), exception2.Message }), new object[0]);
+								}
+							}
+						}
+						catch (Exception exception4)
+						{
+							Exception exception3 = exception4;
+							if (this.EventWarning != null)
+							{
+								this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { dest, wINFINDDATum.cFileName, exception3.GetType().ToString(), exception3.Message }), new object[0]);
+							}
+						}
+					}
+				}
+			}
+			while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
+			Kernel32.FindClose(intPtr);
+		}
+
+		/// <summary>
+		/// Lists all pattern matches from the shadow copies into fileList. iterationStarted and
+		/// iterationComplete let the copying thread tell a paused listing from a finished one.
+		/// </summary>
+		public void prepareBackupFileList()
+		{
+			this.iterationStarted = true;
+			this.totalBackupSize = (long)0;
+			Console.WriteLine("starting backup at " + DateTime.Now.ToString());
+			foreach (string str in this.patternList)
+			{
+				string str1 = str;
+				// The first three characters, such as "C:\", upper-cased, form the volume key.
+				// This matches the keys added by storePattern and used in volumeMap.
+				string upper = str1.Substring(0, 3).ToUpper();
+				VolumeMap volumeMap = null;
+				object item = this.volumeMap[upper];
+				if (item != null)
+				{
+					volumeMap = (VolumeMap)item;
+					// Substring(2) drops "C:" but keeps the leading backslash. For example,
+					// "C:\Windows\*.dll" becomes the shadow device path plus "\Windows\*.dll".
+					string shadowPath = volumeMap.ShadowPath + str1.Substring(2);
+					this.iterateFiles(shadowPath);
+				}
+				else if (this.EventWarning == null)
+				{
+					continue;
+				}
+				else
+				{
+					this.EventWarning(this, string.Format("Volume [{0}] was not found", upper), new object[0]);
+				}
+			}
+			this.iterationComplete = true;
+		}
+
+		/// <summary>
+		/// Gathers writer metadata and loads the components of the one writer whose id matches.
+		/// Throws if the id is empty or no writer matches.
+		/// </summary>
+		public void prepareVssWriter(Guid writerId)
+		{
+			bool flag = false;
+			using (IVssAsync vssAsync = this.vssBackup.GatherWriterMetadata())
+			{
+                vssAsync.Wait();
+			}
+			if (writerId.Equals(Guid.Empty))
+			{
+				throw new Exception("Vss writer class Id was not specified");
+			}
+			foreach (IVssExamineWriterMetadata writerMetadatum in this.vssBackup.WriterMetadata)
+			{
+				if (!writerId.Equals(writerMetadatum.WriterId))
+				{
+					continue;
+				}
+				if (this.EventWriterFound != null)
+				{
+					this.EventWriterFound(this, new WriterFoundArgs(writerMetadatum.WriterName, writerMetadatum.WriterId));
+				}
+				this.getBackupComponents(writerMetadatum);
+				flag = true;
+				break;
+			}
+			if (!flag)
+			{
+				throw new Exception(string.Format("The writer [{0}] was not found", writerId.ToString()));
+			}
+		}
+
+		/// <summary>
+		/// Returns null when no writer with this class id is found. The gathered status is freed
+		/// before returning in both cases.
+		/// </summary>
+		public VssWriterStatus queryWriterStatus(Guid writerId)
+		{
+			if (writerId.Equals(Guid.Empty))
+			{
+				throw new Exception("Query status failed: Writer GUID not provided");
+			}
+			VssWriterStatus vssWriterStatu = null;
+			using (IVssAsync vssAsync = this.vssBackup.GatherWriterMetadata())
+			{
+                vssAsync.Wait();
+			}
+			using (IVssAsync vssAsync1 = this.vssBackup.GatherWriterStatus())
+			{
+                vssAsync1.Wait();
+			}
+			foreach (VssWriterStatusInfo writerStatu in this.vssBackup.WriterStatus)
+			{
+				if (!writerId.Equals(writerStatu.ClassId))
+				{
+					continue;
+				}
+				vssWriterStatu = new VssWriterStatus(writerStatu.Name, writerStatu.ClassId, writerStatu.InstanceId, writerStatu.State, writerStatu.Failure);
+				break;
+			}
+			this.vssBackup.FreeWriterStatus();
+			return vssWriterStatu;
+		}
+
+		/// <summary>
+		/// path is a folder and filename a file spec, which may contain wildcards.
+		/// </summary>
+		public void storePattern(string path, string filename)
+		{
+			int num = 0;
+			// A trailing backslash is removed only from paths longer than a drive root. "C:\"
+			// keeps its backslash, while "C:\Data\" becomes "C:\Data".
+			if (path.Length > 3)
+			{
+				num = path.LastIndexOf('\\');
+				if (num > 2 && num == path.Length - 1)
+				{
+					path = path.Remove(num, 1);
+				}
+			}
+			// Collapses doubled backslashes after index 2, so a leading UNC "\\" survives. For
+			// example, "C:\a\\b" becomes "C:\a\b".
+			for (num = path.IndexOf("\\\\"); num > 2 && num != -1; num = path.IndexOf("\\\\"))
+			{
+				path = path.Remove(num, 1);
+			}
+			string str = string.Concat(path, "\\", filename);
+			// Writers can report the same path and spec from several components. Duplicates are
+			// dropped here, so each pattern is listed only once.
+			if (!this.patternList.Contains(str))
+			{
+				this.patternList.Add(str);
+			}
+			string upper = path.Substring(0, 3).ToUpper();
+			if (!this.volumeList.Contains(upper))
+			{
+				this.volumeList.Add(upper);
+			}
+		}
+
+		/// <summary>
+		/// Copies one file from the shadow copy. In component mode it always copies. In file mode
+		/// it copies only files that are new or whose time or size differs, and it updates the new,
+		/// changed, same and skipped counts.
+		/// </summary>
+		private void syncFileCopy(VssFileInfo sourceFileInfo, string destinationPath)
+		{
+			string str = string.Format("{0}\\{1}", sourceFileInfo.FilePath, sourceFileInfo.Name);
+			destinationPath = Util.convertLongPath(destinationPath);
+			string str1 = destinationPath;
+			int num = destinationPath.LastIndexOf("\\");
+			if (num != -1)
+			{
+				str1 = str1.Substring(0, num);
+			}
+			if (!this.fileBackup)
+			{
+				if (this.EventFileIO != null)
+				{
+					this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileStarted, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+				}
+				if (!Kernel32.CopyFileW(str, destinationPath, false))
+				{
+					if (this.EventFileIO != null)
+					{
+						this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileFailed, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+					}
+					Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+					if (this.EventWarning != null)
+					{
+						this.EventWarning(this, string.Format("[1]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exceptionForHR.Message, exceptionForHR.GetType().ToString() }), new object[0]);
+						return;
+					}
+				}
+				else
+				{
+					if (this.EventFileIO != null)
+					{
+						this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+					}
+					// In component mode the copy gets the current time as its last-write time, not
+					// the source's time.
+					this.touchFile(destinationPath);
+					return;
+				}
+			}
+			else
+			{
+				// The source lives on the shadow copy and is opened with backup semantics only to
+				// read its times. The handle must be closed on every path below, and each branch
+				// does so before it returns or copies.
+				IntPtr intPtr = Kernel32.CreateFileW(str, EFileAccess.GenericRead, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
+				if (intPtr == Constants.INVALID_HANDLE_VALUE)
+				{
+					Exception exception = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+					if (this.EventWarning != null)
+					{
+						this.EventWarning(this, string.Format("[2.0]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception.Message, exception.GetType().ToString() }), new object[0]);
+						this.skippedCount = this.skippedCount + (long)1;
+						return;
+					}
+				}
+				else
+				{
+					// The destination is opened with read access and no special flags, only to
+					// read its time and size. It must be closed before CopyFileW overwrites it.
+					IntPtr intPtr1 = Kernel32.CreateFileW(destinationPath, EFileAccess.GenericRead, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, (EFileAttributes)0, IntPtr.Zero);
+					if (intPtr1 == Constants.INVALID_HANDLE_VALUE)
+					{
+						int lastWin32Error = Marshal.GetLastWin32Error();
+						int hRForLastWin32Error = Marshal.GetHRForLastWin32Error();
+						Kernel32.CloseHandle(intPtr);
+						// Error 2 (file not found) at the destination means the file has never
+						// been backed up, so it is copied as new. Any other open failure skips the
+						// file rather than overwrite something that could not be inspected.
+						if (lastWin32Error != 2)
+						{
+							Exception exceptionForHR1 = Marshal.GetExceptionForHR(hRForLastWin32Error);
+							if (this.EventWarning != null)
+							{
+								this.EventWarning(this, string.Format("[2.2]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exceptionForHR1.Message, exceptionForHR1.GetType().ToString() }), new object[0]);
+							}
+							this.skippedCount = this.skippedCount + (long)1;
+							return;
+						}
+						else
+						{
+							if (this.EventFileIO != null)
+							{
+								this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileStarted, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+							}
+							if (!Kernel32.CopyFileW(str, destinationPath, false))
+							{
+								Exception exception1 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+								if (this.EventFileIO != null)
+								{
+									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileFailed, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+								}
+								if (this.EventWarning != null)
+								{
+									this.EventWarning(this, string.Format("[2.1]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception1.Message, exception1.GetType().ToString() }), new object[0]);
+								}
+								this.skippedCount = this.skippedCount + (long)1;
+								return;
+							}
+							else if (this.EventFileIO != null)
+							{
+								this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+								this.newCount = this.newCount + (long)1;
+							}
+						}
+					}
+					else
+					{
+						FILETIME fILETIME;
+						FILETIME fILETIME1;
+						FILETIME fILETIME2;
+						if (!Kernel32.GetFileTime(intPtr, out fILETIME, out fILETIME1, out fILETIME2))
+						{
+							Kernel32.CloseHandle(intPtr);
+							Kernel32.CloseHandle(intPtr1);
+							Exception exception2 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+							if (this.EventWarning != null)
+							{
+								this.EventWarning(this, string.Format("[4.0]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception2.Message, exception2.GetType().ToString() }), new object[0]);
+							}
+							this.skippedCount = this.skippedCount + (long)1;
+							return;
+						}
+						else
+						{
+							FILETIME fILETIME3;
+							if (!Kernel32.GetFileTime(intPtr1, out fILETIME, out fILETIME1, out fILETIME3))
+							{
+								Kernel32.CloseHandle(intPtr);
+								Kernel32.CloseHandle(intPtr1);
+								Exception exception3 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+								if (this.EventWarning != null)
+								{
+									this.EventWarning(this, string.Format("[4.1]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception3.Message, exception3.GetType().ToString() }), new object[0]);
+								}
+								this.skippedCount = this.skippedCount + (long)1;
+								return;
+							}
+							else
+							{
+								Kernel32.FileTimeToSystemTime(ref fILETIME2, out var systemTime);
+								Kernel32.FileTimeToSystemTime(ref fILETIME3, out var systemTime1);
+								// GetFileTime fills creation, last access and last write, so
+								// fILETIME2 and fILETIME3 hold the last-write times of the source
+								// and the destination. When the destination time carries no
+								// milliseconds, the source milliseconds are cleared to match. The
+								// two times are then compared on the same footing.
+								if (systemTime1.Milliseconds == 0)
+								{
+									systemTime.Milliseconds = 0;
+									Kernel32.SystemTimeToFileTime(ref systemTime, out fILETIME2);
+								}
+								// A file counts as unchanged only when its last-write time matches
+								// to the second and its size also matches. If either differs, the
+								// code falls through to a full copy that overwrites the
+								// destination.
+								if (this.isSame(systemTime, systemTime1))
+								{
+									// The size comes from the find data taken when the file was
+									// listed from the snapshot. Because the snapshot is frozen, it
+									// still matches the source at copy time.
+									long size = (long)(sourceFileInfo.Size);
+									if (!Kernel32.GetFileSizeEx(intPtr1, out var fileSize))
+									{
+										this.skippedCount = this.skippedCount + (long)1;
+										Exception exceptionForHR1 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+										if (this.EventWarning != null)
+										{
+											this.EventWarning(this, string.Format("[5]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exceptionForHR1.Message, exceptionForHR1.GetType().ToString() }), new object[0]);
+										}
+										Kernel32.CloseHandle(intPtr);
+										Kernel32.CloseHandle(intPtr1);
+										return;
+									}
+									else if (size == fileSize)
+									{
+										this.sameCount = this.sameCount + (long)1;
+										Kernel32.CloseHandle(intPtr);
+										Kernel32.CloseHandle(intPtr1);
+										if (this.EventFileIO != null)
+										{
+											this.EventFileIO(this, new FileIOArgs(FileIOType.NoOperation, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+										}
+										return;
+									}
+								}
+								Kernel32.CloseHandle(intPtr);
+								Kernel32.CloseHandle(intPtr1);
+								if (this.EventFileIO != null)
+								{
+									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileStarted, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+								}
+								if (!Kernel32.CopyFileW(str, destinationPath, false))
+								{
+									if (this.EventFileIO != null)
+									{
+										this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileFailed, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+									}
+									Exception exception4 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+									if (this.EventWarning != null)
+									{
+										this.EventWarning(this, string.Format("[6]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, str1, exception4.Message, exception4.GetType().ToString() }), new object[0]);
+									}
+									this.skippedCount = this.skippedCount + (long)1;
+									return;
+								}
+								else if (this.EventFileIO != null)
+								{
+									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+									this.changedCount = this.changedCount + (long)1;
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Sets the last-write time of the copied file to now.
+		/// </summary>
+		private bool touchFile(string destinationPath)
+		{
+			destinationPath = Util.convertLongPath(destinationPath);
+			FileInfo fileInfo = new FileInfo(destinationPath);
+			fileInfo.LastWriteTime = DateTime.Now;
+			return true;
+		}
+
+		/// <summary>
+		/// Compares year through second and ignores milliseconds. Timestamps that differ only below
+		/// one second are treated as equal.
+		/// </summary>
+		private bool isSame(SYSTEMTIME systemtime, SYSTEMTIME systemtime2)
+		{
+			if (systemtime.Year == systemtime2.Year && systemtime.Month == systemtime2.Month && systemtime.Day == systemtime2.Day && systemtime.Hour == systemtime2.Hour && systemtime.Minute == systemtime2.Minute && systemtime.Second == systemtime2.Second)
+			{
+				return true;
+			}
+			return false;
+		}
+
+		public void copyTo_Old(string destinationPath)
+		{
+			FileInfo fileInfo = new FileInfo(destinationPath);
+			string fullName = fileInfo.FullName;
+			string str = "";
+			string str1 = "";
+			bool flag = false;
+			string str2 = "";
+			long num = (long)0;
+			foreach (VssFileInfo fileList in this.fileList)
+			{
+				num = num + (long)1;
+				try
+				{
+					str = string.Concat(fileList.FilePath, "\\", fileList.Name);
+					str1 = fullName ?? "";
+					if (str1[str1.Length - 1] != '\\')
+					{
+						str1 = string.Concat(str1, "\\");
+					}
+					foreach (object value in this.volumeMap.Values)
+					{
+						VolumeMap volumeMa = (VolumeMap)value;
+						if (!str.StartsWith(volumeMa.ShadowPath))
+						{
+							continue;
+						}
+						string str3 = str ?? "";
+						str3 = str3.Replace(volumeMa.ShadowPath, volumeMa.Name.Substring(0, 1));
+						str1 = string.Concat(str1, str3);
+						break;
+					}
+					if (this.createDirectories(str1))
+					{
+						this.syncFileCopy(fileList, str1);
+						int num1 = str1.LastIndexOf("\\");
+						if (num1 != -1)
+						{
+							str1 = str1.Substring(0, num1);
+						}
+						num1 = str.LastIndexOf("\\");
+						if (num1 != -1)
+						{
+							str = str.Substring(0, num1);
+						}
+						// Remembers the backup folder and its source folder, so mirror can later
+						// remove entries that are gone at the source.
+						this.mirrorMap[str1] = str;
+					}
+				}
+				catch (Exception exception)
+				{
+					if (this.EventWarning != null)
+					{
+						this.EventWarning(this, string.Format("Copy {0} to {1} failed: {3}:{2}", new object[] { str, str1, exception.Message, exception.GetType().ToString() }), new object[0]);
+					}
+				}
+			}
+			if (flag)
+			{
+				throw new Exception(str2);
+			}
+		}
+
+		private void iterateFiles_Old(string path)
+		{
+			WIN32_FIND_DATA wINFINDDATum;
+			string str = path;
+			int num = path.LastIndexOf("\\");
+			if (num != -1)
+			{
+				str = path.Remove(num);
+			}
+			path = Util.convertLongPath(path);
+			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
+			IntPtr num1 = new IntPtr(-1);
+			if (intPtr == num1)
+			{
+				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+				if (this.EventWarning != null)
+				{
+					this.EventWarning(this, string.Format("File iteration failed {0}: {2}:{1}", path, exceptionForHR.Message, exceptionForHR.GetType().ToString()), new object[0]);
+				}
+			}
+			else
+			{
+				do
+				{
+					if (!(wINFINDDATum.cFileName != "."))
+					{
+						continue;
+					}
+					if (wINFINDDATum.cFileName == "..")
+					{
+						continue;
+					}
+					string str1 = str ?? "";
+					string str2 = wINFINDDATum.cFileName ?? "";
+					if (str1[str1.Length - 1] != '\\')
+					{
+						str1 = string.Concat(str1, "\\");
+					}
+					str1 = string.Concat(str1, str2);
+					if ((wINFINDDATum.dwFileAttributes & (ulong)16) == (ulong)16)
+					{
+						str1 = string.Concat(str1, "\\*");
+						this.iterateFiles_Old(str1);
+					}
+					else
+					{
+						VssFileInfo vssFileInfo = new VssFileInfo(str2, str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), false);
+						// Contains compares entries, which keeps a file matched by several
+						// patterns from being queued twice.
+						if (!this.fileList.Contains(vssFileInfo))
+						{
+							this.fileList.Add(vssFileInfo);
+							this.totalBackupSize = this.totalBackupSize + vssFileInfo.Size;
+							if (this.EventFileIO != null)
+							{
+								this.EventFileIO(this, new FileIOArgs(FileIOType.FoundFile, vssFileInfo.Name, vssFileInfo.FilePath, null, vssFileInfo.Size));
+							}
+						}
+					}
+				}
+				while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
+				Kernel32.FindClose(intPtr);
+			}
+		}
+
+		public void prepareBackupFileList_Old()
+		{
+			this.totalBackupSize = (long)0;
+			foreach (string str in this.patternList)
+			{
+				string str1 = str;
+				string upper = str1.Substring(0, 3).ToUpper();
+				VolumeMap volumeMap = null;
+				object item = this.volumeMap[upper];
+				if (item != null)
+				{
+					volumeMap = (VolumeMap)item;
+					string shadowPath = volumeMap.ShadowPath + str1.Substring(2);
+					this.iterateFiles_Old(shadowPath);
+				}
+				else if (this.EventWarning == null)
+				{
+					continue;
+				}
+				else
+				{
+					this.EventWarning(this, string.Format("Volume [{0}] was not found", upper), new object[0]);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Number of entries still waiting in the queue, not the total found. Use TotalCount for
+		/// that.
+		/// </summary>
+		public int BackupFileCount
+		{
+			get
+			{
+				return this.fileList.Count;
+			}
+		}
+
+		public long BackupFileSize
+		{
+			get
+			{
+				return this.totalBackupSize;
+			}
+		}
+
+		public bool FileBackup
+		{
+			get
+			{
+				return this.fileBackup;
+			}
+			set
+			{
+				this.fileBackup = value;
+			}
+		}
+
+		public long DeletedCount
+		{
+			get
+			{
+				return this.deletedCount;
+			}
+		}
+
+		public long SkippedCount
+		{
+			get
+			{
+				return this.skippedCount;
+			}
+		}
+
+		public long ErrorCount
+		{
+			get
+			{
+				return this.errorCount;
+			}
+		}
+
+		public long NewCount
+		{
+			get
+			{
+				return this.newCount;
+			}
+		}
+
+		public long SameCount
+		{
+			get
+			{
+				return this.sameCount;
+			}
+		}
+
+		public long ChangeCount
+		{
+			get
+			{
+				return this.changedCount;
+			}
+		}
+
+		public long TotalCount
+		{
+			get
+			{
+				return this.totalCount;
+			}
+		}
+	}
+}
