@@ -152,9 +152,9 @@ namespace RalraLin.BackupAgent
                     else
                         newJob.Enabled = false;
 
-                    // Sources are only read for Files jobs, and other types keep the job's default
+                    // Sources are only read for Directory jobs, and other types keep the job's default
                     // Sources.
-                    if (newJob.Type  != null && newJob.BackupType == BackupType.Files)
+                    if (newJob.Type  != null && newJob.BackupType == BACKUP_TYPE.Directory)
                     {
                         foreach (string s in job.GetValueNames())
                         {

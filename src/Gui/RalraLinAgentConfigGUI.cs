@@ -20,7 +20,7 @@ namespace RalraLin.BackupAgent.Gui
         /// step by 2 and read the partner at i+1 or i-1, so adding or removing a single entry
         /// shifts every pair and breaks both directions.
         /// </summary>
-        private static string[] supportedVssTypes =
+        internal static string[] supportedVssTypes =
         {
             BACKUP_TYPE.Microsoft_Exchange.ToString().Replace('_', ' '),
             "{76FE1AC4-15F7-4BCD-987E-8E1ACB462FB7}",
