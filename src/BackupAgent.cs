@@ -88,17 +88,17 @@ namespace RalraLin.BackupAgent
 
 			backupState.setJobName(job.Name);
 			backupState.setJobDescription(String.Format("Type: {0}; Sources: {1}; Destination: {2}", job.Type, String.Join(";", job.Sources.ToArray()), destination));
-			backupState.setStateRange(0, type == BACKUP_TYPE.Directory ? 5 : 4);
+			backupState.setStateRange(0, 5);
 
 			backupState.setStateDescription("Initializing the shadow copy");
 			vssAgent = new VssAgent();
 			vssAgent.EventWarning += new VssWarningHandler(vssAgent_EventWarning);
 			vssAgent.EventFileIO += new VssFileIOHandler(vssAgent_EventFileIO);
-			vssAgent.EventWriterFound += delegate(object sender, WriterFoundArgs args) { backupState.setOperationDescription(args.ToString(), false); };
-			vssAgent.EventComponentFound += delegate(object sender, ComponentFoundArgs args) { backupState.setOperationDescription(args.ToString(), false); };
-			vssAgent.EventComponentAddStatus += delegate(object sender, ComponentAddStatusArgs args) { backupState.setOperationDescription(args.ToString(), false); };
-			vssAgent.EventComponentFileFound += delegate(object sender, ComponentFileInfoArgs args) { backupState.setOperationDescription(args.ToString(), false); };
-			vssAgent.EventComponentBackupStatus += delegate(object sender, ComponentBackupStatusArgs args) { backupState.setOperationDescription(args.ToString(), false); };
+			vssAgent.EventWriterFound += new VssWriterFoundHandler(vssAgent_Event);
+			vssAgent.EventComponentFound += new VssComponentFoundHandler(vssAgent_Event);
+			vssAgent.EventComponentAddStatus += new VssComponentAddStatusHandler(vssAgent_Event);
+			vssAgent.EventComponentFileFound += new VssComponentFileInfoHandler(vssAgent_Event);
+			vssAgent.EventComponentBackupStatus += new VssSetComponentBackupStatusHandler(vssAgent_Event);
 			vssAgent.initialize();
 
 			if ( type == BACKUP_TYPE.Directory )
@@ -170,6 +170,14 @@ namespace RalraLin.BackupAgent
 			}
 
 			return Guid.Empty;
+		}
+
+		/// <summary>
+		/// Writer and component events are described without counting as operations.
+		/// </summary>
+		void vssAgent_Event(object sender, VssEventArgs args)
+		{
+			backupState.setOperationDescription(args.ToString(), false);
 		}
 
 		void vssAgent_EventFileIO(object sender, FileIOArgs args)

@@ -11,20 +11,30 @@ namespace RalraLin.BackupAgent.Tests
 	/// </summary>
 	public class ProgramTests
 	{
-		private static string run(string arguments, string home = null)
+		/// <summary>
+		/// With a sandbox, its home folder is the personal folder, and an empty registry of its own
+		/// keeps the machine's jobs out of the batch.
+		/// </summary>
+		private static string run(string arguments, Sandbox box = null)
 		{
 			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(BackupAgent).Assembly.Location + "\" " + arguments);
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
 			start.RedirectStandardInput = true;
-			if (home != null)
-				start.EnvironmentVariables["HOME"] = home;
+			if (box != null)
+			{
+				start.EnvironmentVariables["HOME"] = box.Home;
+				start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(box.Root, "registry");
+			}
 			using (Process csvss = Process.Start(start))
 			{
 				csvss.StandardInput.Close();
-				string output = csvss.StandardOutput.ReadToEnd();
-				Assert.True(csvss.WaitForExit(60000));
-				return output;
+				Task<string> output = csvss.StandardOutput.ReadToEndAsync();
+				bool exited = csvss.WaitForExit(60000);
+				if (!exited)
+					csvss.Kill();
+				Assert.True(exited, "csvss did not end");
+				return output.Result;
 			}
 		}
 
@@ -45,13 +55,13 @@ namespace RalraLin.BackupAgent.Tests
 		{
 			using (Sandbox box = new Sandbox())
 			{
-				string home = Path.Combine(box.Root, "home");
+				string home = box.Home;
 				Directory.CreateDirectory(home);
 				for (int day = 1; day <= 6; day++)
 					File.WriteAllText(Path.Combine(home, string.Format("csvss_0{0}-01-2000_00_00_00.txt", day)), "old");
 
 				// The batch window closes itself when the batch has ended.
-				run("debug batch", home);
+				run("debug batch", box);
 
 				string[] logs = Directory.GetFiles(home, "csvss_*.txt");
 				Assert.Equal(5, logs.Length);

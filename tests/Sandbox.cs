@@ -36,6 +36,8 @@ namespace RalraLin.BackupAgent.Tests
 
 		public string Backup { get { return Path.Combine(Root, "backup"); } }
 
+		public string Home { get { return Path.Combine(Root, "home"); } }
+
 		/// <summary>The job's source folder written as a Windows path: C:\ stands for / here.</summary>
 		public static string WindowsPath(string path)
 		{

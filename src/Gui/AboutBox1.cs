@@ -14,10 +14,11 @@ namespace RalraLin.BackupAgent.Gui
             InitializeComponent();
 
             Assembly assembly = Assembly.GetExecutingAssembly();
-            this.labelProductName.Text = Application.ProductName;
+            string product = ((AssemblyProductAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyProductAttribute))).Product;
+            this.Text = String.Format("About {0}", product);
+            this.labelProductName.Text = product;
             this.labelVersion.Text = String.Format("Version {0}", assembly.GetName().Version);
             this.labelCopyright.Text = ((AssemblyCopyrightAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyCopyrightAttribute))).Copyright;
-            this.Text = String.Format("About {0}", Application.ProductName);
         }
 
         protected override void Dispose(bool disposing)

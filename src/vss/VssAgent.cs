@@ -104,8 +104,12 @@ namespace RalraLin.BackupAgent.vss
 					VssFileInfo item;
 					try
 					{
-						item = this.fileList[0];
-						this.fileList.RemoveAt(0);
+						// The listing thread adds to the queue meanwhile, so both sides lock it.
+						lock (this.fileList)
+						{
+							item = this.fileList[0];
+							this.fileList.RemoveAt(0);
+						}
 						if (item != null)
 						{
 							Console.WriteLine(string.Concat("Processing ", item.Name));
@@ -587,7 +591,7 @@ namespace RalraLin.BackupAgent.vss
 							if (this.isEmptyDirectory(string.Concat(str2, "\\*")))
 							{
 								VssFileInfo vssFileInfo = new VssFileInfo(string.Concat(str1, "\\"), str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), true);
-								this.fileList.Add(vssFileInfo);
+								lock (this.fileList) this.fileList.Add(vssFileInfo);
 								// Once the producer has queued 50000 entries it blocks, and only
 								// the consumer draining fileList wakes it. Listing and copying
 								// must therefore run on different threads, or this wait never
@@ -604,7 +608,7 @@ namespace RalraLin.BackupAgent.vss
 					else
 					{
 						VssFileInfo vssFileInfo1 = new VssFileInfo(str1, str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), false);
-						this.fileList.Add(vssFileInfo1);
+						lock (this.fileList) this.fileList.Add(vssFileInfo1);
 						this.totalCount = this.totalCount + (long)1;
 						if (this.fileList.Count >= maxFileLimit)
 						{
