@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -15,20 +16,29 @@ namespace RalraLin.BackupAgent.Tests
 		/// With a sandbox, its home folder is the personal folder, and an empty registry of its own
 		/// keeps the machine's jobs out of the batch.
 		/// </summary>
-		private static string run(string arguments, Sandbox box = null)
+		private static Process start(string arguments, Sandbox box = null)
 		{
-			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(BackupAgent).Assembly.Location + "\" " + arguments);
+			// As README starts it: under the copy of the Mono runtime named csvss beside csvss.exe.
+			string exe = typeof(BackupAgent).Assembly.Location;
+			ProcessStartInfo start = new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(exe), "csvss"), "\"" + exe + "\" " + arguments);
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
 			start.RedirectStandardInput = true;
+			start.EnvironmentVariables["MONO_TRACE_LISTENER"] = "Console.Out";
 			if (box != null)
 			{
 				start.EnvironmentVariables["HOME"] = box.Home;
 				start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(box.Root, "registry");
 			}
-			using (Process csvss = Process.Start(start))
+			Process csvss = Process.Start(start);
+			csvss.StandardInput.Close();
+			return csvss;
+		}
+
+		private static string run(string arguments, Sandbox box = null)
+		{
+			using (Process csvss = start(arguments, box))
 			{
-				csvss.StandardInput.Close();
 				Task<string> output = csvss.StandardOutput.ReadToEndAsync();
 				bool exited = csvss.WaitForExit(60000);
 				if (!exited)
@@ -36,6 +46,21 @@ namespace RalraLin.BackupAgent.Tests
 				Assert.True(exited, "csvss did not end");
 				return output.Result;
 			}
+		}
+
+		/// <summary>Reads the output of a running csvss up to the first line that holds the text.</summary>
+		private static void readUntil(Process csvss, string text)
+		{
+			StringBuilder read = new StringBuilder();
+			Task reading = Task.Run(() =>
+			{
+				string line;
+				do
+					read.AppendLine(line = csvss.StandardOutput.ReadLine());
+				while (line != null && !line.Contains(text));
+			});
+			Assert.True(reading.Wait(60000), "csvss did not write " + text);
+			Assert.Contains(text, read.ToString());
 		}
 
 		[Fact]
@@ -71,6 +96,29 @@ namespace RalraLin.BackupAgent.Tests
 				Assert.Contains("Debug started on", log);
 				Assert.Contains("Starting batch using window mode", log);
 				Assert.Contains("Debug ended at", log);
+			}
+		}
+
+		[Fact]
+		public void SecondCsvssIsRefusedAndRunsNoBatch()
+		{
+			using (Sandbox box = new Sandbox())
+			using (Process first = start("", box))
+			{
+				Process second = null;
+				try
+				{
+					readUntil(first, "Starting agent configuration user interface");
+					second = start("batch console", box);
+					// Refused before its batch starts; the refusal box stays open, so both are ended below.
+					readUntil(second, "Only one RalraLin Process may be running");
+				}
+				finally
+				{
+					first.Kill();
+					if (second != null)
+						second.Kill();
+				}
 			}
 		}
 	}
