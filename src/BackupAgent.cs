@@ -29,7 +29,6 @@ namespace RalraLin.BackupAgent
 
 		private BackupAgentStateInfo backupState = new BackupAgentStateInfo();
 		private VssAgent vssAgent;
-		private int warnings;
 
 		public static void logEvent(EventLogEntryType type, string message)
 		{
@@ -83,8 +82,6 @@ namespace RalraLin.BackupAgent
 		private void backupJob(BackupJob job, string destination)
 		{
 			BACKUP_TYPE type = job.BackupType;
-			BackupStatistics statistics = new BackupStatistics();
-			warnings = 0;
 
 			backupState.setJobName(job.Name);
 			backupState.setJobDescription(String.Format("Type: {0}; Sources: {1}; Destination: {2}", job.Type, String.Join(";", job.Sources.ToArray()), destination));
@@ -121,7 +118,7 @@ namespace RalraLin.BackupAgent
 			// Listing and copying must run on different threads: the listing waits for the copying
 			// once its queue is full.
 			backupState.setStateDescription("Copying files to " + destination);
-			statistics.fileIOStartTime = DateTime.Now;
+			DateTime start = DateTime.Now;
 			Thread listing = new Thread(new ThreadStart(vssAgent.prepareBackupFileList));
 			listing.Start();
 			do
@@ -129,7 +126,7 @@ namespace RalraLin.BackupAgent
 				vssAgent.copyTo(destination);
 			}
 			while ( !listing.Join(100) || vssAgent.BackupFileCount > 0 );
-			statistics.fileIOEndTime = DateTime.Now;
+			double seconds = (DateTime.Now - start).TotalSeconds;
 
 			if ( type == BACKUP_TYPE.Directory )
 			{
@@ -141,15 +138,8 @@ namespace RalraLin.BackupAgent
 			backupState.setStateDescription("Deleting the snapshot");
 			vssAgent.deleteSnapshot(true);
 
-			statistics.totalFiles = (int)vssAgent.TotalCount;
-			statistics.totalFileSize = vssAgent.BackupFileSize;
-			statistics.deletedFiles = (int)vssAgent.DeletedCount;
-			statistics.warnings = warnings;
-			double seconds = (statistics.fileIOEndTime - statistics.fileIOStartTime).TotalSeconds;
-			statistics.bytesPerSecond = seconds > 0 ? statistics.totalFileSize / seconds : 0;
-			Dispose();
-
-			if ( EstimatedTime != null ) { EstimatedTime(this, statistics.BytesPerSecond, seconds, statistics.TotalFileSize); }
+			long size = vssAgent.BackupFileSize;
+			if ( EstimatedTime != null ) { EstimatedTime(this, seconds > 0 ? size / seconds : 0, seconds, size); }
 		}
 
 		/// <summary>
@@ -192,7 +182,6 @@ namespace RalraLin.BackupAgent
 
 		void vssAgent_EventWarning(object source, string message, params object[] args)
 		{
-			warnings++;
 			if ( VssWarning != null ) { VssWarning(this, message, args); }
 		}
 

@@ -192,10 +192,9 @@ namespace Alphaleonis.Win32.Vss
 		private List<Writer> statusWriters = new List<Writer>();
 		private bool setStarted;
 		private bool prepared;
-		// Volume of each snapshot of the set, and the device object it got from DoSnapshotSet.
-		private Dictionary<Guid, string> volumes = new Dictionary<Guid, string>();
+		// The snapshots of the set, and the device object each got from DoSnapshotSet.
+		private HashSet<Guid> snapshots = new HashSet<Guid>();
 		private Dictionary<Guid, string> devices = new Dictionary<Guid, string>();
-		private Dictionary<string, bool> componentResults = new Dictionary<string, bool>();
 
 		public void InitializeForBackup(string xml) { }
 
@@ -239,7 +238,7 @@ namespace Alphaleonis.Win32.Vss
 			if (volumeName == null || !Regex.IsMatch(volumeName, @"^[A-Za-z]:\\$"))
 				throw new ArgumentException(String.Format("The volume [{0}] is not known", volumeName));
 			Guid snapshotId = Guid.NewGuid();
-			volumes[snapshotId] = volumeName;
+			snapshots.Add(snapshotId);
 			return snapshotId;
 		}
 
@@ -261,7 +260,7 @@ namespace Alphaleonis.Win32.Vss
 		{
 			if (!prepared)
 				throw new InvalidOperationException("The backup was not prepared");
-			foreach (Guid snapshotId in volumes.Keys)
+			foreach (Guid snapshotId in snapshots)
 				devices[snapshotId] = @"\\?\GLOBALROOT\Device\HarddiskVolumeShadowCopy" + (++shadowCopyCount);
 			return new CompletedAsync();
 		}
@@ -273,10 +272,7 @@ namespace Alphaleonis.Win32.Vss
 			return new VssSnapshotProperties(devices[snapshotId]);
 		}
 
-		public void SetBackupSucceeded(Guid instanceId, Guid writerId, VssComponentType componentType, string logicalPath, string componentName, bool succeeded)
-		{
-			componentResults[componentName] = succeeded;
-		}
+		public void SetBackupSucceeded(Guid instanceId, Guid writerId, VssComponentType componentType, string logicalPath, string componentName, bool succeeded) { }
 
 		public IVssAsync BackupComplete()
 		{
@@ -288,7 +284,7 @@ namespace Alphaleonis.Win32.Vss
 
 		public void DeleteSnapshot(Guid snapshotId, bool forceDelete)
 		{
-			volumes.Remove(snapshotId);
+			snapshots.Remove(snapshotId);
 			devices.Remove(snapshotId);
 		}
 
