@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Alphaleonis.Win32.Vss;
 using RalraLin.BackupAgent.Gui;
@@ -46,6 +48,49 @@ namespace RalraLin.BackupAgent.Tests
 				Assert.Contains(SqlServer, types.Items.Cast<string>());
 				Assert.DoesNotContain("Microsoft Exchange", types.Items.Cast<string>());
 				Assert.DoesNotContain("MSDE", types.Items.Cast<string>());
+			}
+		}
+
+		[Fact]
+		public void JobOfAnAbsentWriterShowsNoTypeRatherThanThePreviousJobs()
+		{
+			using (Sandbox box = new Sandbox())
+			using (RalraLinAgentConfigGUI window = new RalraLinAgentConfigGUI())
+			using (RalraLinSplashScreen splash = new RalraLinSplashScreen())
+			{
+				string directoryJob = box.AddJob("Directory", @"C:\data");
+				// No VSS_WRITERS file: the Exchange writer is absent, so its type is not offered.
+				string exchangeJob = box.AddJob("Microsoft_Exchange");
+				window.initializeGUI(splash);
+				ComboBox jobs = (ComboBox)window.Controls.Find("cmbSelectJob", true)[0];
+				ComboBox types = (ComboBox)window.Controls.Find("cmbJobType", true)[0];
+
+				jobs.SelectedItem = directoryJob;
+				jobs.SelectedItem = exchangeJob;
+
+				Assert.Null(types.SelectedItem);
+			}
+		}
+
+		[Fact]
+		public void ApplyStoresSourcesWithoutTheSpacesAfterTheirSemicolons()
+		{
+			using (Sandbox box = new Sandbox())
+			using (RalraLinAgentConfigGUI window = new RalraLinAgentConfigGUI())
+			using (RalraLinSplashScreen splash = new RalraLinSplashScreen())
+			{
+				string job = box.AddJob("Directory", @"C:\data");
+				window.initializeGUI(splash);
+				((ComboBox)window.Controls.Find("cmbSelectJob", true)[0]).SelectedItem = job;
+
+				window.Controls.Find("txtSource", true)[0].Text = @"C:\data; D:\photos";
+				// A click on Apply; PerformClick ignores a window that is not shown.
+				typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(window.Controls.Find("cmdApply", true)[0], new object[] { EventArgs.Empty });
+
+				JobManager jobs = new JobManager();
+				jobs.initialize();
+				Assert.Equal(new List<string> { @"C:\data", @"D:\photos" }, jobs.getJob(job).Sources);
 			}
 		}
 

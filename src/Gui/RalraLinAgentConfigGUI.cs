@@ -56,8 +56,10 @@ namespace RalraLin.BackupAgent.Gui
         private void cmbJobType_SelectedIndexChanged(object sender, EventArgs e)
         {
             string type = (string)cmbJobType.SelectedItem;
-            // The combo shows names with spaces, while BackupJob looks up the underscore form.
-            type = type.Replace(' ', '_');
+            // The combo shows names with spaces, while BackupJob looks up the underscore form. No
+            // selection (null) is an unknown type.
+            if (type != null)
+                type = type.Replace(' ', '_');
 
             if (BackupJob.getBackupType(type) == BACKUP_TYPE.Directory)
             {
@@ -103,7 +105,8 @@ namespace RalraLin.BackupAgent.Gui
                 job.Name = txtJobName.Text.Trim();
 
                 string jobtype = (string)cmbJobType.SelectedItem;
-                jobtype = jobtype.Replace(' ', '_');
+                if (jobtype != null)
+                    jobtype = jobtype.Replace(' ', '_');
                 job.Type = jobtype;
                 if (job.Name.Length <= 0)
                 {
@@ -133,9 +136,8 @@ namespace RalraLin.BackupAgent.Gui
                     {
                         if (source.Trim().Length > 0)
                         {
-                            // The check is on the trimmed value, but the untrimmed source is what
-                            // gets stored.
-                            sourcesList.Add(source);
+                            // The trimmed source is stored, so "C:\a; D:\b" gives two folders.
+                            sourcesList.Add(source.Trim());
                         }
                     }
 
@@ -607,7 +609,8 @@ namespace RalraLin.BackupAgent.Gui
             txtJobName.Text = job.Name;
 
             //this will require a UI change if custom type support is added
-            cmbJobType.SelectedItem = job.Type.Replace('_', ' ');
+            // A type that is not in the list, such as that of an absent writer, selects none.
+            cmbJobType.SelectedIndex = cmbJobType.Items.IndexOf(job.Type.Replace('_', ' '));
 
             if (job.BackupType == BACKUP_TYPE.Directory)
             {
