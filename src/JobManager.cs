@@ -48,6 +48,11 @@ namespace RalraLin.BackupAgent
             // enabled.
             slaveKey.SetValue("Enabled", enabled, RegistryValueKind.DWord);
             
+            // The sources of an earlier addJob under this name go first, so none outlive it.
+            foreach (string name in slaveKey.GetValueNames())
+                if (name.StartsWith("Source"))
+                    slaveKey.DeleteValue(name);
+
             if (sourceDirectories != null)
             {
                 // Values are named Source0, Source1 and so on, and the loader reads back every
@@ -143,9 +148,9 @@ namespace RalraLin.BackupAgent
                     newJob.Name = jobname;
                     newJob.Type = (string)job.GetValue("Type");
 
-                    // The unboxing cast needs a DWord, so a missing or differently typed Enabled
-                    // value throws and stops the whole load.
-                    int enabled = (int)job.GetValue("Enabled");
+                    // A missing Enabled value counts as disabled. The unboxing cast needs a DWord,
+                    // so a differently typed value throws and stops the whole load.
+                    int enabled = (int)job.GetValue("Enabled", 0);
                     
                     if (enabled == 1)
                         newJob.Enabled = true;

@@ -91,8 +91,8 @@ namespace RalraLin.BackupAgent
                     DirectoryInfo personal = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
                     FileInfo[] files = personal.GetFiles(Properties.Resources.ProcessName + "_*.txt");
 
-                    // With more than four logs, all but the last four in name order are deleted,
-                    // so five remain once the new file is created.
+                    // With more than four logs, all but the four last written are deleted, so five
+                    // remain once the new file is created.
                     if (files != null && files.Length > 4)
                     {
                         Array.Sort(files, fileCompare);
@@ -379,11 +379,12 @@ namespace RalraLin.BackupAgent
         }
 
         /// <summary>
-        /// Orders by full path using a culture-sensitive string comparison.
+        /// Orders by last write time, oldest first: the day-first date in a log's name does not
+        /// sort by time.
         /// </summary>
         private static int fileCompare(FileInfo a, FileInfo b)
         {
-            return String.Compare(a.FullName, b.FullName);
+            return a.LastWriteTime.CompareTo(b.LastWriteTime);
         }
     }
 }

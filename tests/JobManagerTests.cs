@@ -27,6 +27,10 @@ namespace RalraLin.BackupAgent.Tests
 				Assert.True(job.Enabled);
 				Assert.Equal(new List<string> { @"C:\data", @"D:\photos" }, job.Sources);
 
+				// Added again under its name, the job keeps only the sources given now.
+				box.Jobs.addJob(name, "Directory", new List<string> { @"C:\data" }, true);
+				Assert.Equal(new List<string> { @"C:\data" }, reload().getJob(name).Sources);
+
 				box.Jobs.deleteJob(name);
 				box.Jobs.addJob(name, "Directory", new List<string> { @"C:\other" }, false);
 				job = reload().getJob(name);

@@ -82,16 +82,21 @@ namespace RalraLin.BackupAgent.Tests
 			{
 				string home = box.Home;
 				Directory.CreateDirectory(home);
-				for (int day = 1; day <= 6; day++)
-					File.WriteAllText(Path.Combine(home, string.Format("csvss_0{0}-01-2000_00_00_00.txt", day)), "old");
+				// One log a month, written on its day: the oldest, of 6 January, comes last in name order.
+				for (int month = 1; month <= 6; month++)
+				{
+					string old = Path.Combine(home, string.Format("csvss_0{0}-0{1}-2000_00_00_00.txt", 7 - month, month));
+					File.WriteAllText(old, "old");
+					File.SetLastWriteTime(old, new DateTime(2000, month, 7 - month));
+				}
 
 				// The batch window closes itself when the batch has ended.
 				run("debug batch", box);
 
 				string[] logs = Directory.GetFiles(home, "csvss_*.txt");
 				Assert.Equal(5, logs.Length);
-				Assert.False(File.Exists(Path.Combine(home, "csvss_01-01-2000_00_00_00.txt")));
-				Assert.False(File.Exists(Path.Combine(home, "csvss_02-01-2000_00_00_00.txt")));
+				Assert.False(File.Exists(Path.Combine(home, "csvss_06-01-2000_00_00_00.txt")));
+				Assert.False(File.Exists(Path.Combine(home, "csvss_05-02-2000_00_00_00.txt")));
 				string log = File.ReadAllText(Array.Find(logs, name => File.ReadAllText(name) != "old"));
 				Assert.Contains("Debug started on", log);
 				Assert.Contains("Starting batch using window mode", log);
