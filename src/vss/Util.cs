@@ -168,7 +168,7 @@ namespace RalraLin.BackupAgent.vss
                 }
             }
 
-            if (timeType >= TIMES.Length)
+            if (timeType > TIMES.Length)
             {
                 return timeDifference.ToString("n") + " second(s)";
             }

@@ -585,21 +585,21 @@ namespace RalraLin.BackupAgent.vss
 						if (this.EventFileIO != null)
 						{
 							this.EventFileIO(this, new FileIOArgs(FileIOType.FoundFile, "", str2, null, (long)0));
-							// An empty folder has no files to carry it into the backup. It is
-							// queued as a directory entry, with a trailing backslash on its name,
-							// so that copyTo creates it.
-							if (this.isEmptyDirectory(string.Concat(str2, "\\*")))
+						}
+						// An empty folder has no files to carry it into the backup. It is
+						// queued as a directory entry, with a trailing backslash on its name,
+						// so that copyTo creates it.
+						if (this.isEmptyDirectory(string.Concat(str2, "\\*")))
+						{
+							VssFileInfo vssFileInfo = new VssFileInfo(string.Concat(str1, "\\"), str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), true);
+							lock (this.fileList) this.fileList.Add(vssFileInfo);
+							// Once the producer has queued 50000 entries it blocks, and only
+							// the consumer draining fileList wakes it. Listing and copying
+							// must therefore run on different threads, or this wait never
+							// ends.
+							if (this.fileList.Count >= maxFileLimit)
 							{
-								VssFileInfo vssFileInfo = new VssFileInfo(string.Concat(str1, "\\"), str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), true);
-								lock (this.fileList) this.fileList.Add(vssFileInfo);
-								// Once the producer has queued 50000 entries it blocks, and only
-								// the consumer draining fileList wakes it. Listing and copying
-								// must therefore run on different threads, or this wait never
-								// ends.
-								if (this.fileList.Count >= maxFileLimit)
-								{
-									this.waitForConsumption();
-								}
+								this.waitForConsumption();
 							}
 						}
 						str2 = string.Concat(str2, "\\*");
@@ -1298,9 +1298,12 @@ namespace RalraLin.BackupAgent.vss
 								this.skippedCount = this.skippedCount + (long)1;
 								return;
 							}
-							else if (this.EventFileIO != null)
+							else
 							{
-								this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+								if (this.EventFileIO != null)
+								{
+									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+								}
 								this.newCount = this.newCount + (long)1;
 							}
 						}
@@ -1405,9 +1408,12 @@ namespace RalraLin.BackupAgent.vss
 									this.skippedCount = this.skippedCount + (long)1;
 									return;
 								}
-								else if (this.EventFileIO != null)
+								else
 								{
-									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+									if (this.EventFileIO != null)
+									{
+										this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+									}
 									this.changedCount = this.changedCount + (long)1;
 								}
 							}
