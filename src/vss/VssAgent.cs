@@ -88,14 +88,12 @@ namespace RalraLin.BackupAgent.vss
 		/// </summary>
 		public void copyTo(string destinationPath)
 		{
-			string str = "";
 			try
 			{
 				FileInfo fileInfo = new FileInfo(destinationPath);
 				string fullName = fileInfo.FullName;
 				string str1 = "";
 				string str2 = "";
-				long num = (long)0;
 				// Runs as the consumer of the queue that iterateFiles fills. Entries are taken
 				// from the front, so files are copied in discovery order, and the loop ends as
 				// soon as the queue is momentarily empty.
@@ -119,17 +117,15 @@ namespace RalraLin.BackupAgent.vss
 							continue;
 						}
 					}
-					catch (Exception exception1)
+					catch (Exception exception)
 					{
-						Exception exception = exception1;
-						BackupAgent.logEvent(EventLogEntryType.Error, string.Concat(new object[] { str, "jdoe..fileList.Count=", this.fileList, ",", exception.Message, "\n", exception.StackTrace, "\n", exception.Source }));
+						BackupAgent.logEvent(EventLogEntryType.Error, string.Concat(new object[] { "jdoe..fileList.Count=", this.fileList, ",", exception.Message, "\n", exception.StackTrace, "\n", exception.Source }));
 						break;
 					}
 					if (item == null)
 					{
 						break;
 					}
-					num++;
 					try
 					{
 						str1 = string.Concat(item.FilePath, "\\", item.Name);
@@ -140,9 +136,8 @@ namespace RalraLin.BackupAgent.vss
 						{
 							str2 = string.Concat(str2, "\\");
 						}
-						foreach (object value in this.volumeMap.Values)
+						foreach (VolumeMap volumeMa in this.volumeMap.Values)
 						{
-							VolumeMap volumeMa = (VolumeMap)value;
 							if (!str1.StartsWith(volumeMa.ShadowPath))
 							{
 								continue;
@@ -177,9 +172,8 @@ namespace RalraLin.BackupAgent.vss
 							}
 						}
 					}
-					catch (Exception exception3)
+					catch (Exception exception2)
 					{
-						Exception exception2 = exception3;
 						Console.WriteLine(string.Concat("jdoe=", exception2.Message));
 						Console.WriteLine(exception2.Source);
 						Console.WriteLine(exception2.StackTrace);
@@ -188,16 +182,15 @@ namespace RalraLin.BackupAgent.vss
 						{
 							this.EventWarning(this, string.Format("Copy {0} to {1} failed: {3}:{2}", new object[] { str1, str2, exception2.Message, exception2.GetType().ToString() }), new object[0]);
 						}
-						this.skippedCount = this.skippedCount + (long)1;
+						this.skippedCount++;
 					}
 				}
 			}
-			catch (Exception exception5)
+			catch (Exception exception4)
 			{
-				Exception exception4 = exception5;
 				Console.WriteLine(string.Concat("jdoe2=", exception4.Message));
 				Console.WriteLine(exception4.StackTrace);
-				BackupAgent.logEvent(EventLogEntryType.Error, string.Concat(new string[] { str, "jdoe2", exception4.Message, "\n", exception4.StackTrace, "\n", exception4.Source }));
+				BackupAgent.logEvent(EventLogEntryType.Error, string.Concat(new string[] { "jdoe2", exception4.Message, "\n", exception4.StackTrace, "\n", exception4.Source }));
 			}
 		}
 
@@ -224,8 +217,7 @@ namespace RalraLin.BackupAgent.vss
 				// index 1 are skipped, since such a prefix cannot be created as a directory.
 				if (!str.StartsWith("\\\\") || str.LastIndexOf("\\") != 1)
 				{
-					bool flag = Kernel32.CreateDirectoryW(str, IntPtr.Zero);
-					if (!flag)
+					if (!Kernel32.CreateDirectoryW(str, IntPtr.Zero))
 					{
 						int lastWin32Error = Marshal.GetLastWin32Error();
 						int hRForLastWin32Error = Marshal.GetHRForLastWin32Error();
@@ -238,8 +230,7 @@ namespace RalraLin.BackupAgent.vss
 							{
 								this.EventWarning(this, string.Format("Could not create directory [{0}]: {1}:{2}", str, exceptionForHR.GetType().ToString(), exceptionForHR.Message), new object[0]);
 							}
-							bool flag1 = false;
-							return flag1;
+							return false;
 						}
 					}
 				}
@@ -328,14 +319,8 @@ namespace RalraLin.BackupAgent.vss
 			}
 			// The device path of each shadow copy exists only after DoSnapshotSet.
 			// prepareBackupFileList relies on ShadowPath, so it must run after this method.
-			foreach (object key in this.volumeMap.Keys)
+			foreach (VolumeMap snapshotId in this.volumeMap.Values)
 			{
-				VolumeMap snapshotId = null;
-				object item = this.volumeMap[key];
-				if (item != null)
-				{
-					snapshotId = (VolumeMap)item;
-				}
 				VssSnapshotProperties snapshotProperty = this.vssBackup.GetSnapshotProperties(snapshotId.SnapshotId);
 				snapshotId.ShadowPath = snapshotProperty.SnapshotDeviceObject;
 			}
@@ -388,9 +373,8 @@ namespace RalraLin.BackupAgent.vss
                     vssAsync.Wait();
 				}
 			}
-			foreach (object value in this.volumeMap.Values)
+			foreach (VolumeMap volumeMa in this.volumeMap.Values)
 			{
-				VolumeMap volumeMa = (VolumeMap)value;
 				// Deletes each snapshot by its own id. The map is then cleared, so a second call
 				// has no snapshots left to delete.
 				this.vssBackup.DeleteSnapshot(volumeMa.SnapshotId, true);
@@ -517,13 +501,13 @@ namespace RalraLin.BackupAgent.vss
 			IVssImplementation implementation = VssUtils.LoadImplementation();
 			this.fileBackup = false;
 			this.vssBackup = implementation.CreateVssBackupComponents();
-			this.deletedCount = (long)0;
-			this.skippedCount = (long)0;
-			this.newCount = (long)0;
-			this.changedCount = (long)0;
-			this.totalCount = (long)0;
-			this.sameCount = (long)0;
-			this.errorCount = (long)0;
+			this.deletedCount = 0;
+			this.skippedCount = 0;
+			this.newCount = 0;
+			this.changedCount = 0;
+			this.totalCount = 0;
+			this.sameCount = 0;
+			this.errorCount = 0;
 			this.vssBackup.InitializeForBackup(null);
 		}
 
@@ -545,17 +529,16 @@ namespace RalraLin.BackupAgent.vss
 			}
 			path = Util.convertLongPath(path);
 			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
-			IntPtr num1 = new IntPtr(-1);
 			// A search that cannot be opened is counted as skipped and as one more file in the
 			// total. Both counts change only when a warning handler is attached.
-			if (intPtr == num1)
+			if (intPtr == Constants.INVALID_HANDLE_VALUE)
 			{
 				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 				if (this.EventWarning != null)
 				{
 					this.EventWarning(this, string.Format("File iteration failed {0}: {2}:{1}", path, exceptionForHR.Message, exceptionForHR.GetType().ToString()), new object[0]);
-					this.skippedCount = this.skippedCount + (long)1;
-					this.totalCount = this.totalCount + (long)1;
+					this.skippedCount++;
+					this.totalCount++;
 					return;
 				}
 			}
@@ -563,7 +546,7 @@ namespace RalraLin.BackupAgent.vss
 			{
 				do
 				{
-					if (!(wINFINDDATum.cFileName != "."))
+					if (wINFINDDATum.cFileName == ".")
 					{
 						continue;
 					}
@@ -580,11 +563,11 @@ namespace RalraLin.BackupAgent.vss
 					str2 = string.Concat(str2, str1);
 					// Attribute bit 16 is FILE_ATTRIBUTE_DIRECTORY. Folders are recursed into with
 					// a "\*" pattern, and only files add to totalCount and totalBackupSize.
-					if ((wINFINDDATum.dwFileAttributes & (ulong)16) == (ulong)16)
+					if ((wINFINDDATum.dwFileAttributes & 16) == 16)
 					{
 						if (this.EventFileIO != null)
 						{
-							this.EventFileIO(this, new FileIOArgs(FileIOType.FoundFile, "", str2, null, (long)0));
+							this.EventFileIO(this, new FileIOArgs(FileIOType.FoundFile, "", str2, null, 0));
 						}
 						// An empty folder has no files to carry it into the backup. It is
 						// queued as a directory entry, with a trailing backslash on its name,
@@ -609,7 +592,7 @@ namespace RalraLin.BackupAgent.vss
 					{
 						VssFileInfo vssFileInfo1 = new VssFileInfo(str1, str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), false);
 						lock (this.fileList) this.fileList.Add(vssFileInfo1);
-						this.totalCount = this.totalCount + (long)1;
+						this.totalCount++;
 						if (this.fileList.Count >= maxFileLimit)
 						{
 							this.waitForConsumption();
@@ -635,8 +618,7 @@ namespace RalraLin.BackupAgent.vss
 			}
 			path = Util.convertLongPath(path);
 			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
-			IntPtr num1 = new IntPtr(-1);
-			if (intPtr == num1)
+			if (intPtr == Constants.INVALID_HANDLE_VALUE)
 			{
 				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 				if (this.EventWarning != null)
@@ -716,20 +698,19 @@ namespace RalraLin.BackupAgent.vss
 			}
 			path = Util.convertLongPath(path);
 			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
-			IntPtr num1 = new IntPtr(-1);
-			if (intPtr == num1)
+			if (intPtr == Constants.INVALID_HANDLE_VALUE)
 			{
 				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 				if (this.EventWarning != null)
 				{
 					this.EventWarning(this, string.Format("File iteration failed {0}: {2}:{1}", path, exceptionForHR.Message, exceptionForHR.GetType().ToString()), new object[0]);
 				}
-				this.skippedCount = this.skippedCount + (long)1;
+				this.skippedCount++;
 				return;
 			}
 			do
 			{
-				if (!(wINFINDDATum.cFileName != "."))
+				if (wINFINDDATum.cFileName == ".")
 				{
 					continue;
 				}
@@ -745,7 +726,7 @@ namespace RalraLin.BackupAgent.vss
 				}
 				str2 = string.Concat(str2, str1);
 				str3 = this.translateToSrc(str2);
-				if ((wINFINDDATum.dwFileAttributes & (ulong)16) != (ulong)16)
+				if ((wINFINDDATum.dwFileAttributes & 16) != 16)
 				{
 					IntPtr intPtr1 = Kernel32.CreateFileW(str3, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
 					if (!intPtr1.Equals(Constants.INVALID_HANDLE_VALUE))
@@ -765,7 +746,7 @@ namespace RalraLin.BackupAgent.vss
 						}
 						if (this.EventFileIO != null)
 						{
-							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, str, "", (long)0));
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, str, "", 0));
 						}
 						try
 						{
@@ -776,21 +757,20 @@ namespace RalraLin.BackupAgent.vss
 								{
 									this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { str, wINFINDDATum.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
 								}
-								this.skippedCount = this.skippedCount + (long)1;
+								this.skippedCount++;
 							}
 							else
 							{
-								this.deletedCount = this.deletedCount + (long)1;
+								this.deletedCount++;
 							}
 						}
-						catch (Exception exception3)
+						catch (Exception exception2)
 						{
-							Exception exception2 = exception3;
 							if (this.EventWarning != null)
 							{
 								this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { str, wINFINDDATum.cFileName, exception2.GetType().ToString(), exception2.Message }), new object[0]);
 							}
-							this.skippedCount = this.skippedCount + (long)1;
+							this.skippedCount++;
 						}
 					}
 				}
@@ -813,13 +793,13 @@ namespace RalraLin.BackupAgent.vss
 						{
 							continue;
 						}
-						if ((wINFINDDATum.dwFileAttributes & (ulong)16) != (ulong)16)
+						if ((wINFINDDATum.dwFileAttributes & 16) != 16)
 						{
 							continue;
 						}
 						if (this.EventFileIO != null)
 						{
-							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, str, "", (long)0));
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, str, "", 0));
 						}
 						try
 						{
@@ -829,9 +809,8 @@ namespace RalraLin.BackupAgent.vss
 								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", str, wINFINDDATum.cFileName), new object[0]);
 							}
 						}
-						catch (Exception exception5)
+						catch (Exception exception4)
 						{
-							Exception exception4 = exception5;
 							if (this.EventWarning != null)
 							{
 								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { str, wINFINDDATum.cFileName, exception4.GetType().ToString(), exception4.Message }), new object[0]);
@@ -896,11 +875,11 @@ namespace RalraLin.BackupAgent.vss
 									this.EventWarning(this, string.Format("Mirroring [{0}] failed: {1}:{2}", str1, exceptionForHR1.GetType().ToString(), exceptionForHR1.Message), new object[0]);
 								}
 							}
-							else if ((wINFINDDATum.dwFileAttributes & (ulong)16) == (ulong)16)
+							else if ((wINFINDDATum.dwFileAttributes & 16) == 16)
 							{
 								if (this.EventFileIO != null)
 								{
-									this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, key, "", (long)0));
+									this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, key, "", 0));
 								}
 								try
 								{
@@ -909,9 +888,8 @@ namespace RalraLin.BackupAgent.vss
 										this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", key, wINFINDDATum.cFileName), new object[0]);
 									}
 								}
-								catch (Exception exception1)
+								catch (Exception exception)
 								{
-									Exception exception = exception1;
 									if (this.EventWarning != null)
 									{
 										this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { key, wINFINDDATum.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
@@ -922,7 +900,7 @@ namespace RalraLin.BackupAgent.vss
 							{
 								if (this.EventFileIO != null)
 								{
-									this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, key, "", (long)0));
+									this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, key, "", 0));
 								}
 								try
 								{
@@ -935,9 +913,8 @@ namespace RalraLin.BackupAgent.vss
 										}
 									}
 								}
-								catch (Exception exception4)
+								catch (Exception exception3)
 								{
-									Exception exception3 = exception4;
 									if (this.EventWarning != null)
 									{
 										this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { key, wINFINDDATum.cFileName, exception3.GetType().ToString(), exception3.Message }), new object[0]);
@@ -999,11 +976,11 @@ namespace RalraLin.BackupAgent.vss
 							this.EventWarning(this, string.Format("Mirroring [{0}] failed: {1}:{2}", str1, exceptionForHR1.GetType().ToString(), exceptionForHR1.Message), new object[0]);
 						}
 					}
-					else if ((wINFINDDATum.dwFileAttributes & (ulong)16) == (ulong)16)
+					else if ((wINFINDDATum.dwFileAttributes & 16) == 16)
 					{
 						if (this.EventFileIO != null)
 						{
-							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, dest, "", (long)0));
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, dest, "", 0));
 						}
 						try
 						{
@@ -1012,9 +989,8 @@ namespace RalraLin.BackupAgent.vss
 								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", dest, wINFINDDATum.cFileName), new object[0]);
 							}
 						}
-						catch (Exception exception1)
+						catch (Exception exception)
 						{
-							Exception exception = exception1;
 							if (this.EventWarning != null)
 							{
 								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { dest, wINFINDDATum.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
@@ -1025,7 +1001,7 @@ namespace RalraLin.BackupAgent.vss
 					{
 						if (this.EventFileIO != null)
 						{
-							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, dest, "", (long)0));
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, dest, "", 0));
 						}
 						try
 						{
@@ -1038,9 +1014,8 @@ namespace RalraLin.BackupAgent.vss
 								}
 							}
 						}
-						catch (Exception exception4)
+						catch (Exception exception3)
 						{
-							Exception exception3 = exception4;
 							if (this.EventWarning != null)
 							{
 								this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { dest, wINFINDDATum.cFileName, exception3.GetType().ToString(), exception3.Message }), new object[0]);
@@ -1060,22 +1035,19 @@ namespace RalraLin.BackupAgent.vss
 		public void prepareBackupFileList()
 		{
 			this.iterationStarted = true;
-			this.totalBackupSize = (long)0;
+			this.totalBackupSize = 0;
 			Console.WriteLine("starting backup at " + DateTime.Now.ToString());
 			foreach (string str in this.patternList)
 			{
-				string str1 = str;
 				// The first three characters, such as "C:\", upper-cased, form the volume key.
 				// This matches the keys added by storePattern and used in volumeMap.
-				string upper = str1.Substring(0, 3).ToUpper();
-				VolumeMap volumeMap = null;
-				object item = this.volumeMap[upper];
-				if (item != null)
+				string upper = str.Substring(0, 3).ToUpper();
+				VolumeMap volumeMap = (VolumeMap)this.volumeMap[upper];
+				if (volumeMap != null)
 				{
-					volumeMap = (VolumeMap)item;
 					// Substring(2) drops "C:" but keeps the leading backslash. For example,
 					// "C:\Windows\*.dll" becomes the shadow device path plus "\Windows\*.dll".
-					string shadowPath = volumeMap.ShadowPath + str1.Substring(2);
+					string shadowPath = volumeMap.ShadowPath + str.Substring(2);
 					this.iterateFiles(shadowPath);
 				}
 				else if (this.EventWarning == null)
@@ -1251,7 +1223,7 @@ namespace RalraLin.BackupAgent.vss
 					if (this.EventWarning != null)
 					{
 						this.EventWarning(this, string.Format("[2.0]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception.Message, exception.GetType().ToString() }), new object[0]);
-						this.skippedCount = this.skippedCount + (long)1;
+						this.skippedCount++;
 						return;
 					}
 				}
@@ -1275,7 +1247,7 @@ namespace RalraLin.BackupAgent.vss
 							{
 								this.EventWarning(this, string.Format("[2.2]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exceptionForHR1.Message, exceptionForHR1.GetType().ToString() }), new object[0]);
 							}
-							this.skippedCount = this.skippedCount + (long)1;
+							this.skippedCount++;
 							return;
 						}
 						else
@@ -1295,7 +1267,7 @@ namespace RalraLin.BackupAgent.vss
 								{
 									this.EventWarning(this, string.Format("[2.1]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception1.Message, exception1.GetType().ToString() }), new object[0]);
 								}
-								this.skippedCount = this.skippedCount + (long)1;
+								this.skippedCount++;
 								return;
 							}
 							else
@@ -1304,7 +1276,7 @@ namespace RalraLin.BackupAgent.vss
 								{
 									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
 								}
-								this.newCount = this.newCount + (long)1;
+								this.newCount++;
 							}
 						}
 					}
@@ -1322,7 +1294,7 @@ namespace RalraLin.BackupAgent.vss
 							{
 								this.EventWarning(this, string.Format("[4.0]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception2.Message, exception2.GetType().ToString() }), new object[0]);
 							}
-							this.skippedCount = this.skippedCount + (long)1;
+							this.skippedCount++;
 							return;
 						}
 						else
@@ -1337,7 +1309,7 @@ namespace RalraLin.BackupAgent.vss
 								{
 									this.EventWarning(this, string.Format("[4.1]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception3.Message, exception3.GetType().ToString() }), new object[0]);
 								}
-								this.skippedCount = this.skippedCount + (long)1;
+								this.skippedCount++;
 								return;
 							}
 							else
@@ -1363,10 +1335,10 @@ namespace RalraLin.BackupAgent.vss
 									// The size comes from the find data taken when the file was
 									// listed from the snapshot. Because the snapshot is frozen, it
 									// still matches the source at copy time.
-									long size = (long)(sourceFileInfo.Size);
+									long size = sourceFileInfo.Size;
 									if (!Kernel32.GetFileSizeEx(intPtr1, out var fileSize))
 									{
-										this.skippedCount = this.skippedCount + (long)1;
+										this.skippedCount++;
 										Exception exceptionForHR1 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 										if (this.EventWarning != null)
 										{
@@ -1378,7 +1350,7 @@ namespace RalraLin.BackupAgent.vss
 									}
 									else if (size == fileSize)
 									{
-										this.sameCount = this.sameCount + (long)1;
+										this.sameCount++;
 										Kernel32.CloseHandle(intPtr);
 										Kernel32.CloseHandle(intPtr1);
 										if (this.EventFileIO != null)
@@ -1405,7 +1377,7 @@ namespace RalraLin.BackupAgent.vss
 									{
 										this.EventWarning(this, string.Format("[6]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, str1, exception4.Message, exception4.GetType().ToString() }), new object[0]);
 									}
-									this.skippedCount = this.skippedCount + (long)1;
+									this.skippedCount++;
 									return;
 								}
 								else
@@ -1414,7 +1386,7 @@ namespace RalraLin.BackupAgent.vss
 									{
 										this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
 									}
-									this.changedCount = this.changedCount + (long)1;
+									this.changedCount++;
 								}
 							}
 						}
@@ -1455,10 +1427,8 @@ namespace RalraLin.BackupAgent.vss
 			string str1 = "";
 			bool flag = false;
 			string str2 = "";
-			long num = (long)0;
 			foreach (VssFileInfo fileList in this.fileList)
 			{
-				num = num + (long)1;
 				try
 				{
 					str = string.Concat(fileList.FilePath, "\\", fileList.Name);
@@ -1467,9 +1437,8 @@ namespace RalraLin.BackupAgent.vss
 					{
 						str1 = string.Concat(str1, "\\");
 					}
-					foreach (object value in this.volumeMap.Values)
+					foreach (VolumeMap volumeMa in this.volumeMap.Values)
 					{
-						VolumeMap volumeMa = (VolumeMap)value;
 						if (!str.StartsWith(volumeMa.ShadowPath))
 						{
 							continue;
@@ -1522,8 +1491,7 @@ namespace RalraLin.BackupAgent.vss
 			}
 			path = Util.convertLongPath(path);
 			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
-			IntPtr num1 = new IntPtr(-1);
-			if (intPtr == num1)
+			if (intPtr == Constants.INVALID_HANDLE_VALUE)
 			{
 				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 				if (this.EventWarning != null)
@@ -1535,7 +1503,7 @@ namespace RalraLin.BackupAgent.vss
 			{
 				do
 				{
-					if (!(wINFINDDATum.cFileName != "."))
+					if (wINFINDDATum.cFileName == ".")
 					{
 						continue;
 					}
@@ -1550,7 +1518,7 @@ namespace RalraLin.BackupAgent.vss
 						str1 = string.Concat(str1, "\\");
 					}
 					str1 = string.Concat(str1, str2);
-					if ((wINFINDDATum.dwFileAttributes & (ulong)16) == (ulong)16)
+					if ((wINFINDDATum.dwFileAttributes & 16) == 16)
 					{
 						str1 = string.Concat(str1, "\\*");
 						this.iterateFiles_Old(str1);
@@ -1578,17 +1546,14 @@ namespace RalraLin.BackupAgent.vss
 
 		public void prepareBackupFileList_Old()
 		{
-			this.totalBackupSize = (long)0;
+			this.totalBackupSize = 0;
 			foreach (string str in this.patternList)
 			{
-				string str1 = str;
-				string upper = str1.Substring(0, 3).ToUpper();
-				VolumeMap volumeMap = null;
-				object item = this.volumeMap[upper];
-				if (item != null)
+				string upper = str.Substring(0, 3).ToUpper();
+				VolumeMap volumeMap = (VolumeMap)this.volumeMap[upper];
+				if (volumeMap != null)
 				{
-					volumeMap = (VolumeMap)item;
-					string shadowPath = volumeMap.ShadowPath + str1.Substring(2);
+					string shadowPath = volumeMap.ShadowPath + str.Substring(2);
 					this.iterateFiles_Old(shadowPath);
 				}
 				else if (this.EventWarning == null)
