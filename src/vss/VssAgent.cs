@@ -92,8 +92,8 @@ namespace RalraLin.BackupAgent.vss
 			{
 				FileInfo fileInfo = new FileInfo(destinationPath);
 				string fullName = fileInfo.FullName;
-				string str1 = "";
-				string str2 = "";
+				string sourcePath = "";
+				string targetPath = "";
 				// Runs as the consumer of the queue that iterateFiles fills. Entries are taken
 				// from the front, so files are copied in discovery order, and the loop ends as
 				// soon as the queue is momentarily empty.
@@ -128,69 +128,69 @@ namespace RalraLin.BackupAgent.vss
 					}
 					try
 					{
-						str1 = string.Concat(item.FilePath, "\\", item.Name);
+						sourcePath = string.Concat(item.FilePath, "\\", item.Name);
 						// Each pass starts again from the backup root, so the target path never
 						// carries over from the previous entry.
-						str2 = fullName ?? "";
-						if (str2[str2.Length - 1] != '\\')
+						targetPath = fullName ?? "";
+						if (targetPath[targetPath.Length - 1] != '\\')
 						{
-							str2 = string.Concat(str2, "\\");
+							targetPath = string.Concat(targetPath, "\\");
 						}
-						foreach (VolumeMap volumeMa in this.volumeMap.Values)
+						foreach (VolumeMap volume in this.volumeMap.Values)
 						{
-							if (!str1.StartsWith(volumeMa.ShadowPath))
+							if (!sourcePath.StartsWith(volume.ShadowPath))
 							{
 								continue;
 							}
-							string str3 = str1 ?? "";
+							string drivePath = sourcePath ?? "";
 							// Maps a shadow path back to a drive-letter folder under the
 							// destination. For example,
 							// "\\?\GLOBALROOT\Device\HarddiskVolumeShadowCopy1\Windows\a.txt" on
 							// volume "C:\" becomes "C\Windows\a.txt" appended to the destination
 							// folder.
-							str3 = str3.Replace(volumeMa.ShadowPath, volumeMa.Name.Substring(0, 1));
-							str2 = string.Concat(str2, str3);
+							drivePath = drivePath.Replace(volume.ShadowPath, volume.Name.Substring(0, 1));
+							targetPath = string.Concat(targetPath, drivePath);
 							break;
 						}
-						if (this.createDirectories(str2))
+						if (this.createDirectories(targetPath))
 						{
 							// Directory entries only need their folder created by
 							// createDirectories. Copying applies to files alone.
 							if (!item.isDirectory)
 							{
-								this.syncFileCopy(item, str2);
+								this.syncFileCopy(item, targetPath);
 							}
-							int num1 = str2.LastIndexOf("\\");
-							if (num1 != -1)
+							int separator = targetPath.LastIndexOf("\\");
+							if (separator != -1)
 							{
-								str2 = str2.Substring(0, num1);
+								targetPath = targetPath.Substring(0, separator);
 							}
-							num1 = str1.LastIndexOf("\\");
-							if (num1 != -1)
+							separator = sourcePath.LastIndexOf("\\");
+							if (separator != -1)
 							{
-								str1 = str1.Substring(0, num1);
+								sourcePath = sourcePath.Substring(0, separator);
 							}
 						}
 					}
-					catch (Exception exception2)
+					catch (Exception exception)
 					{
-						Console.WriteLine(string.Concat("jdoe=", exception2.Message));
-						Console.WriteLine(exception2.Source);
-						Console.WriteLine(exception2.StackTrace);
-						BackupAgent.logEvent(EventLogEntryType.Warning, string.Concat(new string[] { exception2.Message, "\n", exception2.StackTrace, "\n", exception2.Source }));
+						Console.WriteLine(string.Concat("jdoe=", exception.Message));
+						Console.WriteLine(exception.Source);
+						Console.WriteLine(exception.StackTrace);
+						BackupAgent.logEvent(EventLogEntryType.Warning, string.Concat(new string[] { exception.Message, "\n", exception.StackTrace, "\n", exception.Source }));
 						if (this.EventWarning != null)
 						{
-							this.EventWarning(this, string.Format("Copy {0} to {1} failed: {3}:{2}", new object[] { str1, str2, exception2.Message, exception2.GetType().ToString() }), new object[0]);
+							this.EventWarning(this, string.Format("Copy {0} to {1} failed: {3}:{2}", new object[] { sourcePath, targetPath, exception.Message, exception.GetType().ToString() }), new object[0]);
 						}
 						this.skippedCount++;
 					}
 				}
 			}
-			catch (Exception exception4)
+			catch (Exception exception)
 			{
-				Console.WriteLine(string.Concat("jdoe2=", exception4.Message));
-				Console.WriteLine(exception4.StackTrace);
-				BackupAgent.logEvent(EventLogEntryType.Error, string.Concat(new string[] { "jdoe2", exception4.Message, "\n", exception4.StackTrace, "\n", exception4.Source }));
+				Console.WriteLine(string.Concat("jdoe2=", exception.Message));
+				Console.WriteLine(exception.StackTrace);
+				BackupAgent.logEvent(EventLogEntryType.Error, string.Concat(new string[] { "jdoe2", exception.Message, "\n", exception.StackTrace, "\n", exception.Source }));
 			}
 		}
 
@@ -200,24 +200,24 @@ namespace RalraLin.BackupAgent.vss
 		/// </summary>
 		private bool createDirectories(string destination)
 		{
-			int num;
+			int separator;
 			// Starts searching after the first three characters so that the drive root such as
 			// "C:\" is never passed to CreateDirectoryW.
-			int num1 = 3;
+			int start = 3;
 			do
 			{
-				num = destination.IndexOf('\\', num1);
-				if (num == -1)
+				separator = destination.IndexOf('\\', start);
+				if (separator == -1)
 				{
 					break;
 				}
 				// The long-path form lets levels beyond the normal path length limit be created.
-				string str = Util.convertLongPath(destination.Substring(0, num));
+				string directory = Util.convertLongPath(destination.Substring(0, separator));
 				// Skips the "\\server" stem of a UNC path. Only paths whose last backslash sits at
 				// index 1 are skipped, since such a prefix cannot be created as a directory.
-				if (!str.StartsWith("\\\\") || str.LastIndexOf("\\") != 1)
+				if (!directory.StartsWith("\\\\") || directory.LastIndexOf("\\") != 1)
 				{
-					if (!Kernel32.CreateDirectoryW(str, IntPtr.Zero))
+					if (!Kernel32.CreateDirectoryW(directory, IntPtr.Zero))
 					{
 						int lastWin32Error = Marshal.GetLastWin32Error();
 						int hRForLastWin32Error = Marshal.GetHRForLastWin32Error();
@@ -228,19 +228,19 @@ namespace RalraLin.BackupAgent.vss
 							Exception exceptionForHR = Marshal.GetExceptionForHR(hRForLastWin32Error);
 							if (this.EventWarning != null)
 							{
-								this.EventWarning(this, string.Format("Could not create directory [{0}]: {1}:{2}", str, exceptionForHR.GetType().ToString(), exceptionForHR.Message), new object[0]);
+								this.EventWarning(this, string.Format("Could not create directory [{0}]: {1}:{2}", directory, exceptionForHR.GetType().ToString(), exceptionForHR.Message), new object[0]);
 							}
 							return false;
 						}
 					}
 				}
-				if (destination.Length <= num + 1)
+				if (destination.Length <= separator + 1)
 				{
 					break;
 				}
-				num1 = destination.IndexOf("\\", num + 1);
+				start = destination.IndexOf("\\", separator + 1);
 			}
-			while (num1 >= 0);
+			while (start >= 0);
 			return true;
 		}
 
@@ -261,22 +261,22 @@ namespace RalraLin.BackupAgent.vss
 			}
 			try
 			{
-				foreach (string str in this.volumeList)
+				foreach (string volumeName in this.volumeList)
 				{
 					VolumeMap volumeMap = new VolumeMap()
 					{
-						Name = str,
-						SnapshotId = this.vssBackup.AddToSnapshotSet(str, new Guid("{b5946137-7b9f-4925-af80-51abd60b20d5}"))
+						Name = volumeName,
+						SnapshotId = this.vssBackup.AddToSnapshotSet(volumeName, new Guid("{b5946137-7b9f-4925-af80-51abd60b20d5}"))
 					};
-					this.volumeMap[str] = volumeMap;
+					this.volumeMap[volumeName] = volumeMap;
 				}
 			}
-			catch (Exception exception1)
+			catch (Exception exception)
 			{
 				// Once the snapshot set has been started, every failure aborts the backup before
 				// rethrowing. This keeps the VSS session from being left half-prepared.
 				this.vssBackup.AbortBackup();
-				throw new Exception(string.Format("Failed to add volume to snapshot [{1}:{0}]", exception1.Message, exception1.GetType().ToString()));
+				throw new Exception(string.Format("Failed to add volume to snapshot [{1}:{0}]", exception.Message, exception.GetType().ToString()));
 			}
 			try
 			{
@@ -285,10 +285,10 @@ namespace RalraLin.BackupAgent.vss
 					this.vssBackup.AddComponent(componentInformation.InstanceId, componentInformation.WriterId, componentInformation.ComponentType, componentInformation.LogicalPath, componentInformation.ComponentName);
 				}
 			}
-			catch (Exception exception2)
+			catch (Exception exception)
 			{
 				this.vssBackup.AbortBackup();
-				throw new Exception(string.Format("Add component failed [{1}:{0}]", exception2.Message, exception2.GetType().ToString()));
+				throw new Exception(string.Format("Add component failed [{1}:{0}]", exception.Message, exception.GetType().ToString()));
 			}
 			try
 			{
@@ -296,10 +296,10 @@ namespace RalraLin.BackupAgent.vss
 				// The backupType passed by the caller is handed on unchanged.
 				this.vssBackup.SetBackupState(true, true, backupType, false);
 			}
-			catch (Exception exception3)
+			catch (Exception exception)
 			{
 				this.vssBackup.AbortBackup();
-				throw new Exception(string.Format("Setting backup state failed [{1}:{0}]", exception3.Message, exception3.GetType().ToString()));
+				throw new Exception(string.Format("Setting backup state failed [{1}:{0}]", exception.Message, exception.GetType().ToString()));
 			}
 			try
 			{
@@ -308,21 +308,21 @@ namespace RalraLin.BackupAgent.vss
                     vssAsync.Wait();
 				}
 			}
-			catch (Exception exception4)
+			catch (Exception exception)
 			{
 				this.vssBackup.AbortBackup();
-				throw new Exception(string.Format("Preparing for backup failed [{1}:{0}]", exception4.Message, exception4.GetType().ToString()));
+				throw new Exception(string.Format("Preparing for backup failed [{1}:{0}]", exception.Message, exception.GetType().ToString()));
 			}
-			using (IVssAsync vssAsync1 = this.vssBackup.DoSnapshotSet())
+			using (IVssAsync vssAsync = this.vssBackup.DoSnapshotSet())
 			{
-                vssAsync1.Wait();
+                vssAsync.Wait();
 			}
 			// The device path of each shadow copy exists only after DoSnapshotSet.
 			// prepareBackupFileList relies on ShadowPath, so it must run after this method.
-			foreach (VolumeMap snapshotId in this.volumeMap.Values)
+			foreach (VolumeMap volume in this.volumeMap.Values)
 			{
-				VssSnapshotProperties snapshotProperty = this.vssBackup.GetSnapshotProperties(snapshotId.SnapshotId);
-				snapshotId.ShadowPath = snapshotProperty.SnapshotDeviceObject;
+				VssSnapshotProperties snapshotProperty = this.vssBackup.GetSnapshotProperties(volume.SnapshotId);
+				volume.ShadowPath = snapshotProperty.SnapshotDeviceObject;
 			}
 		}
 
@@ -334,7 +334,7 @@ namespace RalraLin.BackupAgent.vss
 		{
 			directoryPath = Util.convertLongPath(directoryPath);
 			Console.WriteLine("Deleting directory " + directoryPath);
-			bool flag = true;
+			bool deleted = true;
 			try
 			{
 				DirectoryInfo directoryInfo = new DirectoryInfo(directoryPath);
@@ -342,11 +342,11 @@ namespace RalraLin.BackupAgent.vss
 			}
 			catch (Exception exception)
 			{
-				flag = false;
+				deleted = false;
 				Console.WriteLine(exception.Message);
 				Console.WriteLine(exception.StackTrace);
 			}
-			return flag;
+			return deleted;
 		}
 
 		/// <summary>
@@ -373,11 +373,11 @@ namespace RalraLin.BackupAgent.vss
                     vssAsync.Wait();
 				}
 			}
-			foreach (VolumeMap volumeMa in this.volumeMap.Values)
+			foreach (VolumeMap volume in this.volumeMap.Values)
 			{
 				// Deletes each snapshot by its own id. The map is then cleared, so a second call
 				// has no snapshots left to delete.
-				this.vssBackup.DeleteSnapshot(volumeMa.SnapshotId, true);
+				this.vssBackup.DeleteSnapshot(volume.SnapshotId, true);
 			}
 			this.snapshotsDeleted = true;
 			this.volumeMap.Clear();
@@ -420,9 +420,9 @@ namespace RalraLin.BackupAgent.vss
 			{
                 vssAsync.Wait();
 			}
-			foreach (IVssExamineWriterMetadata writerMetadatum in this.vssBackup.WriterMetadata)
+			foreach (IVssExamineWriterMetadata writerMetadata in this.vssBackup.WriterMetadata)
 			{
-				VssWriterInfo vssWriterInfo = new VssWriterInfo(writerMetadatum.WriterName, writerMetadatum.WriterId);
+				VssWriterInfo vssWriterInfo = new VssWriterInfo(writerMetadata.WriterName, writerMetadata.WriterId);
 				vssWriterInfos.Add(vssWriterInfo);
 			}
 			return vssWriterInfos;
@@ -461,23 +461,23 @@ namespace RalraLin.BackupAgent.vss
 				}
 				foreach (VssWMFileDescription databaseFile in component.DatabaseFiles)
 				{
-					string str = databaseFile.Path;
-					string fileSpecification1 = databaseFile.FileSpecification;
+					string path = databaseFile.Path;
+					string fileSpecification = databaseFile.FileSpecification;
 					if (this.EventComponentFileFound != null)
 					{
-						this.EventComponentFileFound(this, new ComponentFileInfoArgs(componentInfo.ComponentName, ComponentFileType.Database, str, fileSpecification1));
+						this.EventComponentFileFound(this, new ComponentFileInfoArgs(componentInfo.ComponentName, ComponentFileType.Database, path, fileSpecification));
 					}
-					this.storePattern(str, fileSpecification1);
+					this.storePattern(path, fileSpecification);
 				}
 				foreach (VssWMFileDescription databaseLogFile in component.DatabaseLogFiles)
 				{
-					string path1 = databaseLogFile.Path;
-					string fileSpecification2 = databaseLogFile.FileSpecification;
+					string path = databaseLogFile.Path;
+					string fileSpecification = databaseLogFile.FileSpecification;
 					if (this.EventComponentFileFound != null)
 					{
-						this.EventComponentFileFound(this, new ComponentFileInfoArgs(componentInfo.ComponentName, ComponentFileType.DatabaseLog, path1, fileSpecification2));
+						this.EventComponentFileFound(this, new ComponentFileInfoArgs(componentInfo.ComponentName, ComponentFileType.DatabaseLog, path, fileSpecification));
 					}
-					this.storePattern(path1, fileSpecification2);
+					this.storePattern(path, fileSpecification);
 				}
 				this.addComponent(componentInfo, component.Selectable);
 			}
@@ -518,20 +518,20 @@ namespace RalraLin.BackupAgent.vss
 		/// </summary>
 		private void iterateFiles(string path)
 		{
-			WIN32_FIND_DATA wINFINDDATum;
-			string str = path;
-			string str1 = "";
-			string str2 = "";
-			int num = path.LastIndexOf("\\");
-			if (num != -1)
+			WIN32_FIND_DATA findData;
+			string folder = path;
+			string name = "";
+			string entryPath = "";
+			int separator = path.LastIndexOf("\\");
+			if (separator != -1)
 			{
-				str = path.Remove(num);
+				folder = path.Remove(separator);
 			}
 			path = Util.convertLongPath(path);
-			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
+			IntPtr findHandle = Kernel32.FindFirstFileW(path, out findData);
 			// A search that cannot be opened is counted as skipped and as one more file in the
 			// total. Both counts change only when a warning handler is attached.
-			if (intPtr == Constants.INVALID_HANDLE_VALUE)
+			if (findHandle == Constants.INVALID_HANDLE_VALUE)
 			{
 				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 				if (this.EventWarning != null)
@@ -546,35 +546,35 @@ namespace RalraLin.BackupAgent.vss
 			{
 				do
 				{
-					if (wINFINDDATum.cFileName == ".")
+					if (findData.cFileName == ".")
 					{
 						continue;
 					}
-					if (wINFINDDATum.cFileName == "..")
+					if (findData.cFileName == "..")
 					{
 						continue;
 					}
-					str2 = str ?? "";
-					str1 = wINFINDDATum.cFileName ?? "";
-					if (str2[str2.Length - 1] != '\\')
+					entryPath = folder ?? "";
+					name = findData.cFileName ?? "";
+					if (entryPath[entryPath.Length - 1] != '\\')
 					{
-						str2 = string.Concat(str2, "\\");
+						entryPath = string.Concat(entryPath, "\\");
 					}
-					str2 = string.Concat(str2, str1);
+					entryPath = string.Concat(entryPath, name);
 					// Attribute bit 16 is FILE_ATTRIBUTE_DIRECTORY. Folders are recursed into with
 					// a "\*" pattern, and only files add to totalCount and totalBackupSize.
-					if ((wINFINDDATum.dwFileAttributes & 16) == 16)
+					if ((findData.dwFileAttributes & 16) == 16)
 					{
 						if (this.EventFileIO != null)
 						{
-							this.EventFileIO(this, new FileIOArgs(FileIOType.FoundFile, "", str2, null, 0));
+							this.EventFileIO(this, new FileIOArgs(FileIOType.FoundFile, "", entryPath, null, 0));
 						}
 						// An empty folder has no files to carry it into the backup. It is
 						// queued as a directory entry, with a trailing backslash on its name,
 						// so that copyTo creates it.
-						if (this.isEmptyDirectory(string.Concat(str2, "\\*")))
+						if (this.isEmptyDirectory(string.Concat(entryPath, "\\*")))
 						{
-							VssFileInfo vssFileInfo = new VssFileInfo(string.Concat(str1, "\\"), str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), true);
+							VssFileInfo vssFileInfo = new VssFileInfo(string.Concat(name, "\\"), folder, findData.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(findData), true);
 							lock (this.fileList) this.fileList.Add(vssFileInfo);
 							// Once the producer has queued 50000 entries it blocks, and only
 							// the consumer draining fileList wakes it. Listing and copying
@@ -585,40 +585,40 @@ namespace RalraLin.BackupAgent.vss
 								this.waitForConsumption();
 							}
 						}
-						str2 = string.Concat(str2, "\\*");
-						this.iterateFiles(str2);
+						entryPath = string.Concat(entryPath, "\\*");
+						this.iterateFiles(entryPath);
 					}
 					else
 					{
-						VssFileInfo vssFileInfo1 = new VssFileInfo(str1, str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), false);
-						lock (this.fileList) this.fileList.Add(vssFileInfo1);
+						VssFileInfo vssFileInfo = new VssFileInfo(name, folder, findData.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(findData), false);
+						lock (this.fileList) this.fileList.Add(vssFileInfo);
 						this.totalCount++;
 						if (this.fileList.Count >= maxFileLimit)
 						{
 							this.waitForConsumption();
 						}
-						this.totalBackupSize = this.totalBackupSize + Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum);
+						this.totalBackupSize = this.totalBackupSize + Util.getFileSizeFromStructWIN32_FIND_DATA(findData);
 					}
 				}
-				while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
+				while (Kernel32.FindNextFileW(findHandle, out findData));
 				// The find handle is closed only after the whole folder, including recursion into
 				// subfolders, has been listed.
-				Kernel32.FindClose(intPtr);
+				Kernel32.FindClose(findHandle);
 			}
 		}
 
 		private bool isEmptyDirectory(string path)
 		{
-			bool flag = true;
-			WIN32_FIND_DATA wINFINDDATum;
-			int num = path.LastIndexOf("\\");
-			if (num != -1)
+			bool empty = true;
+			WIN32_FIND_DATA findData;
+			int separator = path.LastIndexOf("\\");
+			if (separator != -1)
 			{
-				path.Remove(num);
+				path.Remove(separator);
 			}
 			path = Util.convertLongPath(path);
-			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
-			if (intPtr == Constants.INVALID_HANDLE_VALUE)
+			IntPtr findHandle = Kernel32.FindFirstFileW(path, out findData);
+			if (findHandle == Constants.INVALID_HANDLE_VALUE)
 			{
 				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 				if (this.EventWarning != null)
@@ -628,23 +628,23 @@ namespace RalraLin.BackupAgent.vss
 			}
 			else
 			{
-				int num2 = 0;
+				int entryCount = 0;
 				do
 				{
-					num2++;
+					entryCount++;
 					// The first two entries returned for a "folder\*" search are counted as "."
 					// and "..". A third entry means the folder has content.
-					if (num2 < 3)
+					if (entryCount < 3)
 					{
 						continue;
 					}
-					flag = false;
+					empty = false;
 					break;
 				}
-				while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
-				Kernel32.FindClose(intPtr);
+				while (Kernel32.FindNextFileW(findHandle, out findData));
+				Kernel32.FindClose(findHandle);
 			}
-			return flag;
+			return empty;
 		}
 
 		/// <summary>
@@ -666,17 +666,17 @@ namespace RalraLin.BackupAgent.vss
 			// Reverses the mapping made in copyTo. It strips the destination prefix and restores
 			// the colon after the drive letter. With prefixLength covering "D:\Backup\",
 			// "D:\Backup\C\Windows" gives "C:\Windows", and a bare "C" gives "C:\".
-			string str = path.Substring(this.prefixLength);
-			int num = str.IndexOf("\\");
-			if (num != -1)
+			string sourcePath = path.Substring(this.prefixLength);
+			int separator = sourcePath.IndexOf("\\");
+			if (separator != -1)
 			{
-				str = string.Concat(str.Substring(0, num), ":", str.Substring(num));
+				sourcePath = string.Concat(sourcePath.Substring(0, separator), ":", sourcePath.Substring(separator));
 			}
 			else
 			{
-				str = string.Concat(str, ":\\");
+				sourcePath = string.Concat(sourcePath, ":\\");
 			}
-			return str;
+			return sourcePath;
 		}
 
 		/// <summary>
@@ -686,19 +686,19 @@ namespace RalraLin.BackupAgent.vss
 		/// </summary>
 		public void iterateFilesMirroring(string path)
 		{
-			WIN32_FIND_DATA wINFINDDATum;
-			string str = path;
-			string str1 = "";
-			string str2 = "";
-			string str3 = "";
-			int num = path.LastIndexOf("\\");
-			if (num != -1)
+			WIN32_FIND_DATA findData;
+			string folder = path;
+			string name = "";
+			string entryPath = "";
+			string sourcePath = "";
+			int separator = path.LastIndexOf("\\");
+			if (separator != -1)
 			{
-				str = path.Remove(num);
+				folder = path.Remove(separator);
 			}
 			path = Util.convertLongPath(path);
-			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
-			if (intPtr == Constants.INVALID_HANDLE_VALUE)
+			IntPtr findHandle = Kernel32.FindFirstFileW(path, out findData);
+			if (findHandle == Constants.INVALID_HANDLE_VALUE)
 			{
 				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 				if (this.EventWarning != null)
@@ -710,28 +710,28 @@ namespace RalraLin.BackupAgent.vss
 			}
 			do
 			{
-				if (wINFINDDATum.cFileName == ".")
+				if (findData.cFileName == ".")
 				{
 					continue;
 				}
-				if (wINFINDDATum.cFileName == "..")
+				if (findData.cFileName == "..")
 				{
 					continue;
 				}
-				str2 = str ?? "";
-				str1 = wINFINDDATum.cFileName ?? "";
-				if (str2[str2.Length - 1] != '\\')
+				entryPath = folder ?? "";
+				name = findData.cFileName ?? "";
+				if (entryPath[entryPath.Length - 1] != '\\')
 				{
-					str2 = string.Concat(str2, "\\");
+					entryPath = string.Concat(entryPath, "\\");
 				}
-				str2 = string.Concat(str2, str1);
-				str3 = this.translateToSrc(str2);
-				if ((wINFINDDATum.dwFileAttributes & 16) != 16)
+				entryPath = string.Concat(entryPath, name);
+				sourcePath = this.translateToSrc(entryPath);
+				if ((findData.dwFileAttributes & 16) != 16)
 				{
-					IntPtr intPtr1 = Kernel32.CreateFileW(str3, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
-					if (!intPtr1.Equals(Constants.INVALID_HANDLE_VALUE))
+					IntPtr sourceHandle = Kernel32.CreateFileW(sourcePath, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
+					if (!sourceHandle.Equals(Constants.INVALID_HANDLE_VALUE))
 					{
-						Kernel32.CloseHandle(intPtr1);
+						Kernel32.CloseHandle(sourceHandle);
 					}
 					else
 					{
@@ -746,16 +746,16 @@ namespace RalraLin.BackupAgent.vss
 						}
 						if (this.EventFileIO != null)
 						{
-							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, str, "", 0));
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, findData.cFileName, folder, "", 0));
 						}
 						try
 						{
-							if (!Kernel32.DeleteFileW(str2))
+							if (!Kernel32.DeleteFileW(entryPath))
 							{
 								Exception exception = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 								if (this.EventWarning != null)
 								{
-									this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { str, wINFINDDATum.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
+									this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { folder, findData.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
 								}
 								this.skippedCount++;
 							}
@@ -764,11 +764,11 @@ namespace RalraLin.BackupAgent.vss
 								this.deletedCount++;
 							}
 						}
-						catch (Exception exception2)
+						catch (Exception exception)
 						{
 							if (this.EventWarning != null)
 							{
-								this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { str, wINFINDDATum.cFileName, exception2.GetType().ToString(), exception2.Message }), new object[0]);
+								this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { folder, findData.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
 							}
 							this.skippedCount++;
 						}
@@ -776,51 +776,51 @@ namespace RalraLin.BackupAgent.vss
 				}
 				else
 				{
-					IntPtr intPtr2 = Kernel32.CreateFileW(str3, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
-					if (!intPtr2.Equals(Constants.INVALID_HANDLE_VALUE))
+					IntPtr sourceHandle = Kernel32.CreateFileW(sourcePath, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
+					if (!sourceHandle.Equals(Constants.INVALID_HANDLE_VALUE))
 					{
-						Kernel32.CloseHandle(intPtr2);
-						str2 = string.Concat(str2, "\\*");
-						this.iterateFilesMirroring(str2);
+						Kernel32.CloseHandle(sourceHandle);
+						entryPath = string.Concat(entryPath, "\\*");
+						this.iterateFilesMirroring(entryPath);
 					}
 					else
 					{
-						int num2 = Marshal.GetLastWin32Error();
+						int lastWin32Error = Marshal.GetLastWin32Error();
 						Marshal.GetHRForLastWin32Error();
 						// A missing source folder causes the whole backup folder to be deleted
 						// recursively. An existing one is descended into instead.
-						if (num2 != 2)
+						if (lastWin32Error != 2)
 						{
 							continue;
 						}
-						if ((wINFINDDATum.dwFileAttributes & 16) != 16)
+						if ((findData.dwFileAttributes & 16) != 16)
 						{
 							continue;
 						}
 						if (this.EventFileIO != null)
 						{
-							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, str, "", 0));
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, findData.cFileName, folder, "", 0));
 						}
 						try
 						{
-							string str4 = Util.convertLongPath(string.Format("{0}\\{1}", str, wINFINDDATum.cFileName));
-							if (!this.deleteDirectory(str4) && this.EventWarning != null)
+							string directoryPath = Util.convertLongPath(string.Format("{0}\\{1}", folder, findData.cFileName));
+							if (!this.deleteDirectory(directoryPath) && this.EventWarning != null)
 							{
-								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", str, wINFINDDATum.cFileName), new object[0]);
+								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", folder, findData.cFileName), new object[0]);
 							}
 						}
-						catch (Exception exception4)
+						catch (Exception exception)
 						{
 							if (this.EventWarning != null)
 							{
-								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { str, wINFINDDATum.cFileName, exception4.GetType().ToString(), exception4.Message }), new object[0]);
+								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { folder, findData.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
 							}
 						}
 					}
 				}
 			}
-			while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
-			Kernel32.FindClose(intPtr);
+			while (Kernel32.FindNextFileW(findHandle, out findData));
+			Kernel32.FindClose(findHandle);
 		}
 
 		/// <summary>
@@ -830,12 +830,12 @@ namespace RalraLin.BackupAgent.vss
 		/// </summary>
 		public void mirror()
 		{
-			WIN32_FIND_DATA wINFINDDATum;
+			WIN32_FIND_DATA findData;
 			foreach (string key in this.mirrorMap.Keys)
 			{
 				string str = Util.convertLongPath(string.Format("{0}\\*", key));
 				string item = (string)this.mirrorMap[key];
-				IntPtr intPtr = Kernel32.FindFirstFileW(str, out wINFINDDATum);
+				IntPtr intPtr = Kernel32.FindFirstFileW(str, out findData);
 				if (intPtr.Equals(Constants.INVALID_HANDLE_VALUE))
 				{
 					Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
@@ -848,16 +848,16 @@ namespace RalraLin.BackupAgent.vss
 				{
 					do
 					{
-						if (wINFINDDATum.cFileName.Equals("."))
+						if (findData.cFileName.Equals("."))
 						{
 							continue;
 						}
-						if (wINFINDDATum.cFileName.Equals(".."))
+						if (findData.cFileName.Equals(".."))
 						{
 							continue;
 						}
-						string str1 = string.Format("{0}\\{1}", item, wINFINDDATum.cFileName);
-						string str2 = Util.convertLongPath(string.Format("{0}\\{1}", key, wINFINDDATum.cFileName));
+						string str1 = string.Format("{0}\\{1}", item, findData.cFileName);
+						string str2 = Util.convertLongPath(string.Format("{0}\\{1}", key, findData.cFileName));
 						IntPtr intPtr1 = Kernel32.CreateFileW(str1, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
 						if (!intPtr1.Equals(Constants.INVALID_HANDLE_VALUE))
 						{
@@ -875,24 +875,24 @@ namespace RalraLin.BackupAgent.vss
 									this.EventWarning(this, string.Format("Mirroring [{0}] failed: {1}:{2}", str1, exceptionForHR1.GetType().ToString(), exceptionForHR1.Message), new object[0]);
 								}
 							}
-							else if ((wINFINDDATum.dwFileAttributes & 16) == 16)
+							else if ((findData.dwFileAttributes & 16) == 16)
 							{
 								if (this.EventFileIO != null)
 								{
-									this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, key, "", 0));
+									this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, findData.cFileName, key, "", 0));
 								}
 								try
 								{
 									if (!this.deleteDirectory(str2) && this.EventWarning != null)
 									{
-										this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", key, wINFINDDATum.cFileName), new object[0]);
+										this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", key, findData.cFileName), new object[0]);
 									}
 								}
 								catch (Exception exception)
 								{
 									if (this.EventWarning != null)
 									{
-										this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { key, wINFINDDATum.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
+										this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { key, findData.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
 									}
 								}
 							}
@@ -900,7 +900,7 @@ namespace RalraLin.BackupAgent.vss
 							{
 								if (this.EventFileIO != null)
 								{
-									this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, key, "", 0));
+									this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, findData.cFileName, key, "", 0));
 								}
 								try
 								{
@@ -909,7 +909,7 @@ namespace RalraLin.BackupAgent.vss
 										Exception exception2 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 										if (this.EventWarning != null)
 										{
-											this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { key, wINFINDDATum.cFileName, exception2.GetType().ToString(), exception2.Message }), new object[0]);
+											this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { key, findData.cFileName, exception2.GetType().ToString(), exception2.Message }), new object[0]);
 										}
 									}
 								}
@@ -917,13 +917,13 @@ namespace RalraLin.BackupAgent.vss
 								{
 									if (this.EventWarning != null)
 									{
-										this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { key, wINFINDDATum.cFileName, exception3.GetType().ToString(), exception3.Message }), new object[0]);
+										this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { key, findData.cFileName, exception3.GetType().ToString(), exception3.Message }), new object[0]);
 									}
 								}
 							}
 						}
 					}
-					while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
+					while (Kernel32.FindNextFileW(intPtr, out findData));
 					Kernel32.FindClose(intPtr);
 				}
 			}
@@ -935,9 +935,9 @@ namespace RalraLin.BackupAgent.vss
 		/// </summary>
 		public void performMirror(string dest, string src)
 		{
-			WIN32_FIND_DATA wINFINDDATum;
+			WIN32_FIND_DATA findData;
 			string str = Util.convertLongPath(string.Format("{0}\\*", dest));
-			IntPtr intPtr = Kernel32.FindFirstFileW(str, out wINFINDDATum);
+			IntPtr intPtr = Kernel32.FindFirstFileW(str, out findData);
 			if (intPtr.Equals(Constants.INVALID_HANDLE_VALUE))
 			{
 				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
@@ -949,16 +949,16 @@ namespace RalraLin.BackupAgent.vss
 			}
 			do
 			{
-				if (wINFINDDATum.cFileName.Equals("."))
+				if (findData.cFileName.Equals("."))
 				{
 					continue;
 				}
-				if (wINFINDDATum.cFileName.Equals(".."))
+				if (findData.cFileName.Equals(".."))
 				{
 					continue;
 				}
-				string str1 = string.Format("{0}\\{1}", src, wINFINDDATum.cFileName);
-				string str2 = Util.convertLongPath(string.Format("{0}\\{1}", dest, wINFINDDATum.cFileName));
+				string str1 = string.Format("{0}\\{1}", src, findData.cFileName);
+				string str2 = Util.convertLongPath(string.Format("{0}\\{1}", dest, findData.cFileName));
 				IntPtr intPtr1 = Kernel32.CreateFileW(str1, EFileAccess.GenericAll, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
 				if (!intPtr1.Equals(Constants.INVALID_HANDLE_VALUE))
 				{
@@ -976,24 +976,24 @@ namespace RalraLin.BackupAgent.vss
 							this.EventWarning(this, string.Format("Mirroring [{0}] failed: {1}:{2}", str1, exceptionForHR1.GetType().ToString(), exceptionForHR1.Message), new object[0]);
 						}
 					}
-					else if ((wINFINDDATum.dwFileAttributes & 16) == 16)
+					else if ((findData.dwFileAttributes & 16) == 16)
 					{
 						if (this.EventFileIO != null)
 						{
-							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, wINFINDDATum.cFileName, dest, "", 0));
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingDirectory, findData.cFileName, dest, "", 0));
 						}
 						try
 						{
 							if (!this.deleteDirectory(str2) && this.EventWarning != null)
 							{
-								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", dest, wINFINDDATum.cFileName), new object[0]);
+								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed.", dest, findData.cFileName), new object[0]);
 							}
 						}
 						catch (Exception exception)
 						{
 							if (this.EventWarning != null)
 							{
-								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { dest, wINFINDDATum.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
+								this.EventWarning(this, string.Format("Delete directory [{0}\\{1}] failed: {2}:{3}", new object[] { dest, findData.cFileName, exception.GetType().ToString(), exception.Message }), new object[0]);
 							}
 						}
 					}
@@ -1001,7 +1001,7 @@ namespace RalraLin.BackupAgent.vss
 					{
 						if (this.EventFileIO != null)
 						{
-							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, wINFINDDATum.cFileName, dest, "", 0));
+							this.EventFileIO(this, new FileIOArgs(FileIOType.DeletingFile, findData.cFileName, dest, "", 0));
 						}
 						try
 						{
@@ -1010,7 +1010,7 @@ namespace RalraLin.BackupAgent.vss
 								Exception exception2 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 								if (this.EventWarning != null)
 								{
-									this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { dest, wINFINDDATum.cFileName, exception2.GetType().ToString(), exception2.Message }), new object[0]);
+									this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { dest, findData.cFileName, exception2.GetType().ToString(), exception2.Message }), new object[0]);
 								}
 							}
 						}
@@ -1018,13 +1018,13 @@ namespace RalraLin.BackupAgent.vss
 						{
 							if (this.EventWarning != null)
 							{
-								this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { dest, wINFINDDATum.cFileName, exception3.GetType().ToString(), exception3.Message }), new object[0]);
+								this.EventWarning(this, string.Format("Delete file [{0}\\{1}] failed: {2}:{3}", new object[] { dest, findData.cFileName, exception3.GetType().ToString(), exception3.Message }), new object[0]);
 							}
 						}
 					}
 				}
 			}
-			while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
+			while (Kernel32.FindNextFileW(intPtr, out findData));
 			Kernel32.FindClose(intPtr);
 		}
 
@@ -1037,17 +1037,17 @@ namespace RalraLin.BackupAgent.vss
 			this.iterationStarted = true;
 			this.totalBackupSize = 0;
 			Console.WriteLine("starting backup at " + DateTime.Now.ToString());
-			foreach (string str in this.patternList)
+			foreach (string pattern in this.patternList)
 			{
 				// The first three characters, such as "C:\", upper-cased, form the volume key.
 				// This matches the keys added by storePattern and used in volumeMap.
-				string upper = str.Substring(0, 3).ToUpper();
-				VolumeMap volumeMap = (VolumeMap)this.volumeMap[upper];
-				if (volumeMap != null)
+				string volumeName = pattern.Substring(0, 3).ToUpper();
+				VolumeMap volume = (VolumeMap)this.volumeMap[volumeName];
+				if (volume != null)
 				{
 					// Substring(2) drops "C:" but keeps the leading backslash. For example,
 					// "C:\Windows\*.dll" becomes the shadow device path plus "\Windows\*.dll".
-					string shadowPath = volumeMap.ShadowPath + str.Substring(2);
+					string shadowPath = volume.ShadowPath + pattern.Substring(2);
 					this.iterateFiles(shadowPath);
 				}
 				else if (this.EventWarning == null)
@@ -1056,7 +1056,7 @@ namespace RalraLin.BackupAgent.vss
 				}
 				else
 				{
-					this.EventWarning(this, string.Format("Volume [{0}] was not found", upper), new object[0]);
+					this.EventWarning(this, string.Format("Volume [{0}] was not found", volumeName), new object[0]);
 				}
 			}
 			this.iterationComplete = true;
@@ -1068,7 +1068,7 @@ namespace RalraLin.BackupAgent.vss
 		/// </summary>
 		public void prepareVssWriter(Guid writerId)
 		{
-			bool flag = false;
+			bool found = false;
 			using (IVssAsync vssAsync = this.vssBackup.GatherWriterMetadata())
 			{
                 vssAsync.Wait();
@@ -1077,21 +1077,21 @@ namespace RalraLin.BackupAgent.vss
 			{
 				throw new Exception("Vss writer class Id was not specified");
 			}
-			foreach (IVssExamineWriterMetadata writerMetadatum in this.vssBackup.WriterMetadata)
+			foreach (IVssExamineWriterMetadata writerMetadata in this.vssBackup.WriterMetadata)
 			{
-				if (!writerId.Equals(writerMetadatum.WriterId))
+				if (!writerId.Equals(writerMetadata.WriterId))
 				{
 					continue;
 				}
 				if (this.EventWriterFound != null)
 				{
-					this.EventWriterFound(this, new WriterFoundArgs(writerMetadatum.WriterName, writerMetadatum.WriterId));
+					this.EventWriterFound(this, new WriterFoundArgs(writerMetadata.WriterName, writerMetadata.WriterId));
 				}
-				this.getBackupComponents(writerMetadatum);
-				flag = true;
+				this.getBackupComponents(writerMetadata);
+				found = true;
 				break;
 			}
-			if (!flag)
+			if (!found)
 			{
 				throw new Exception(string.Format("The writer [{0}] was not found", writerId.ToString()));
 			}
@@ -1107,26 +1107,26 @@ namespace RalraLin.BackupAgent.vss
 			{
 				throw new Exception("Query status failed: Writer GUID not provided");
 			}
-			VssWriterStatus vssWriterStatu = null;
+			VssWriterStatus status = null;
 			using (IVssAsync vssAsync = this.vssBackup.GatherWriterMetadata())
 			{
                 vssAsync.Wait();
 			}
-			using (IVssAsync vssAsync1 = this.vssBackup.GatherWriterStatus())
+			using (IVssAsync vssAsync = this.vssBackup.GatherWriterStatus())
 			{
-                vssAsync1.Wait();
+                vssAsync.Wait();
 			}
-			foreach (VssWriterStatusInfo writerStatu in this.vssBackup.WriterStatus)
+			foreach (VssWriterStatusInfo writerStatus in this.vssBackup.WriterStatus)
 			{
-				if (!writerId.Equals(writerStatu.ClassId))
+				if (!writerId.Equals(writerStatus.ClassId))
 				{
 					continue;
 				}
-				vssWriterStatu = new VssWriterStatus(writerStatu.Name, writerStatu.ClassId, writerStatu.InstanceId, writerStatu.State, writerStatu.Failure);
+				status = new VssWriterStatus(writerStatus.Name, writerStatus.ClassId, writerStatus.InstanceId, writerStatus.State, writerStatus.Failure);
 				break;
 			}
 			this.vssBackup.FreeWriterStatus();
-			return vssWriterStatu;
+			return status;
 		}
 
 		/// <summary>
@@ -1134,34 +1134,34 @@ namespace RalraLin.BackupAgent.vss
 		/// </summary>
 		public void storePattern(string path, string filename)
 		{
-			int num = 0;
+			int index = 0;
 			// A trailing backslash is removed only from paths longer than a drive root. "C:\"
 			// keeps its backslash, while "C:\Data\" becomes "C:\Data".
 			if (path.Length > 3)
 			{
-				num = path.LastIndexOf('\\');
-				if (num > 2 && num == path.Length - 1)
+				index = path.LastIndexOf('\\');
+				if (index > 2 && index == path.Length - 1)
 				{
-					path = path.Remove(num, 1);
+					path = path.Remove(index, 1);
 				}
 			}
 			// Collapses doubled backslashes after index 2, so a leading UNC "\\" survives. For
 			// example, "C:\a\\b" becomes "C:\a\b".
-			for (num = path.IndexOf("\\\\"); num > 2 && num != -1; num = path.IndexOf("\\\\"))
+			for (index = path.IndexOf("\\\\"); index > 2 && index != -1; index = path.IndexOf("\\\\"))
 			{
-				path = path.Remove(num, 1);
+				path = path.Remove(index, 1);
 			}
-			string str = string.Concat(path, "\\", filename);
+			string pattern = string.Concat(path, "\\", filename);
 			// Writers can report the same path and spec from several components. Duplicates are
 			// dropped here, so each pattern is listed only once.
-			if (!this.patternList.Contains(str))
+			if (!this.patternList.Contains(pattern))
 			{
-				this.patternList.Add(str);
+				this.patternList.Add(pattern);
 			}
-			string upper = path.Substring(0, 3).ToUpper();
-			if (!this.volumeList.Contains(upper))
+			string volumeName = path.Substring(0, 3).ToUpper();
+			if (!this.volumeList.Contains(volumeName))
 			{
-				this.volumeList.Add(upper);
+				this.volumeList.Add(volumeName);
 			}
 		}
 
@@ -1172,30 +1172,30 @@ namespace RalraLin.BackupAgent.vss
 		/// </summary>
 		private void syncFileCopy(VssFileInfo sourceFileInfo, string destinationPath)
 		{
-			string str = string.Format("{0}\\{1}", sourceFileInfo.FilePath, sourceFileInfo.Name);
+			string sourcePath = string.Format("{0}\\{1}", sourceFileInfo.FilePath, sourceFileInfo.Name);
 			destinationPath = Util.convertLongPath(destinationPath);
-			string str1 = destinationPath;
-			int num = destinationPath.LastIndexOf("\\");
-			if (num != -1)
+			string destinationFolder = destinationPath;
+			int separator = destinationPath.LastIndexOf("\\");
+			if (separator != -1)
 			{
-				str1 = str1.Substring(0, num);
+				destinationFolder = destinationFolder.Substring(0, separator);
 			}
 			if (!this.fileBackup)
 			{
 				if (this.EventFileIO != null)
 				{
-					this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileStarted, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+					this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileStarted, sourceFileInfo.Name, sourceFileInfo.FilePath, destinationFolder, sourceFileInfo.Size));
 				}
-				if (!Kernel32.CopyFileW(str, destinationPath, false))
+				if (!Kernel32.CopyFileW(sourcePath, destinationPath, false))
 				{
 					if (this.EventFileIO != null)
 					{
-						this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileFailed, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+						this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileFailed, sourceFileInfo.Name, sourceFileInfo.FilePath, destinationFolder, sourceFileInfo.Size));
 					}
-					Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+					Exception exception = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 					if (this.EventWarning != null)
 					{
-						this.EventWarning(this, string.Format("[1]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exceptionForHR.Message, exceptionForHR.GetType().ToString() }), new object[0]);
+						this.EventWarning(this, string.Format("[1]File copy failed from {0} to {1}: {3}:{2}", new object[] { sourcePath, destinationPath, exception.Message, exception.GetType().ToString() }), new object[0]);
 						return;
 					}
 				}
@@ -1203,7 +1203,7 @@ namespace RalraLin.BackupAgent.vss
 				{
 					if (this.EventFileIO != null)
 					{
-						this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+						this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, destinationFolder, sourceFileInfo.Size));
 					}
 					// In component mode the copy gets the current time as its last-write time, not
 					// the source's time.
@@ -1216,13 +1216,13 @@ namespace RalraLin.BackupAgent.vss
 				// The source lives on the shadow copy and is opened with backup semantics only to
 				// read its times. The handle must be closed on every path below, and each branch
 				// does so before it returns or copies.
-				IntPtr intPtr = Kernel32.CreateFileW(str, EFileAccess.GenericRead, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
-				if (intPtr == Constants.INVALID_HANDLE_VALUE)
+				IntPtr sourceHandle = Kernel32.CreateFileW(sourcePath, EFileAccess.GenericRead, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.BackupSemantics, IntPtr.Zero);
+				if (sourceHandle == Constants.INVALID_HANDLE_VALUE)
 				{
 					Exception exception = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 					if (this.EventWarning != null)
 					{
-						this.EventWarning(this, string.Format("[2.0]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception.Message, exception.GetType().ToString() }), new object[0]);
+						this.EventWarning(this, string.Format("[2.0]File copy failed from {0} to {1}: {3}:{2}", new object[] { sourcePath, destinationPath, exception.Message, exception.GetType().ToString() }), new object[0]);
 						this.skippedCount++;
 						return;
 					}
@@ -1231,21 +1231,21 @@ namespace RalraLin.BackupAgent.vss
 				{
 					// The destination is opened with read access and no special flags, only to
 					// read its time and size. It must be closed before CopyFileW overwrites it.
-					IntPtr intPtr1 = Kernel32.CreateFileW(destinationPath, EFileAccess.GenericRead, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, (EFileAttributes)0, IntPtr.Zero);
-					if (intPtr1 == Constants.INVALID_HANDLE_VALUE)
+					IntPtr destinationHandle = Kernel32.CreateFileW(destinationPath, EFileAccess.GenericRead, EFileShare.Read, IntPtr.Zero, ECreationDisposition.OpenExisting, (EFileAttributes)0, IntPtr.Zero);
+					if (destinationHandle == Constants.INVALID_HANDLE_VALUE)
 					{
 						int lastWin32Error = Marshal.GetLastWin32Error();
 						int hRForLastWin32Error = Marshal.GetHRForLastWin32Error();
-						Kernel32.CloseHandle(intPtr);
+						Kernel32.CloseHandle(sourceHandle);
 						// Error 2 (file not found) at the destination means the file has never
 						// been backed up, so it is copied as new. Any other open failure skips the
 						// file rather than overwrite something that could not be inspected.
 						if (lastWin32Error != 2)
 						{
-							Exception exceptionForHR1 = Marshal.GetExceptionForHR(hRForLastWin32Error);
+							Exception exception = Marshal.GetExceptionForHR(hRForLastWin32Error);
 							if (this.EventWarning != null)
 							{
-								this.EventWarning(this, string.Format("[2.2]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exceptionForHR1.Message, exceptionForHR1.GetType().ToString() }), new object[0]);
+								this.EventWarning(this, string.Format("[2.2]File copy failed from {0} to {1}: {3}:{2}", new object[] { sourcePath, destinationPath, exception.Message, exception.GetType().ToString() }), new object[0]);
 							}
 							this.skippedCount++;
 							return;
@@ -1254,18 +1254,18 @@ namespace RalraLin.BackupAgent.vss
 						{
 							if (this.EventFileIO != null)
 							{
-								this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileStarted, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+								this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileStarted, sourceFileInfo.Name, sourceFileInfo.FilePath, destinationFolder, sourceFileInfo.Size));
 							}
-							if (!Kernel32.CopyFileW(str, destinationPath, false))
+							if (!Kernel32.CopyFileW(sourcePath, destinationPath, false))
 							{
-								Exception exception1 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+								Exception exception = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 								if (this.EventFileIO != null)
 								{
-									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileFailed, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileFailed, sourceFileInfo.Name, sourceFileInfo.FilePath, destinationFolder, sourceFileInfo.Size));
 								}
 								if (this.EventWarning != null)
 								{
-									this.EventWarning(this, string.Format("[2.1]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception1.Message, exception1.GetType().ToString() }), new object[0]);
+									this.EventWarning(this, string.Format("[2.1]File copy failed from {0} to {1}: {3}:{2}", new object[] { sourcePath, destinationPath, exception.Message, exception.GetType().ToString() }), new object[0]);
 								}
 								this.skippedCount++;
 								return;
@@ -1274,7 +1274,7 @@ namespace RalraLin.BackupAgent.vss
 							{
 								if (this.EventFileIO != null)
 								{
-									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, destinationFolder, sourceFileInfo.Size));
 								}
 								this.newCount++;
 							}
@@ -1282,100 +1282,101 @@ namespace RalraLin.BackupAgent.vss
 					}
 					else
 					{
-						FILETIME fILETIME;
-						FILETIME fILETIME1;
-						FILETIME fILETIME2;
-						if (!Kernel32.GetFileTime(intPtr, out fILETIME, out fILETIME1, out fILETIME2))
+						FILETIME creationTime;
+						FILETIME lastAccessTime;
+						FILETIME sourceWriteTime;
+						if (!Kernel32.GetFileTime(sourceHandle, out creationTime, out lastAccessTime, out sourceWriteTime))
 						{
-							Kernel32.CloseHandle(intPtr);
-							Kernel32.CloseHandle(intPtr1);
-							Exception exception2 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+							Kernel32.CloseHandle(sourceHandle);
+							Kernel32.CloseHandle(destinationHandle);
+							Exception exception = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 							if (this.EventWarning != null)
 							{
-								this.EventWarning(this, string.Format("[4.0]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception2.Message, exception2.GetType().ToString() }), new object[0]);
+								this.EventWarning(this, string.Format("[4.0]File copy failed from {0} to {1}: {3}:{2}", new object[] { sourcePath, destinationPath, exception.Message, exception.GetType().ToString() }), new object[0]);
 							}
 							this.skippedCount++;
 							return;
 						}
 						else
 						{
-							FILETIME fILETIME3;
-							if (!Kernel32.GetFileTime(intPtr1, out fILETIME, out fILETIME1, out fILETIME3))
+							FILETIME destinationWriteTime;
+							if (!Kernel32.GetFileTime(destinationHandle, out creationTime, out lastAccessTime, out destinationWriteTime))
 							{
-								Kernel32.CloseHandle(intPtr);
-								Kernel32.CloseHandle(intPtr1);
-								Exception exception3 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+								Kernel32.CloseHandle(sourceHandle);
+								Kernel32.CloseHandle(destinationHandle);
+								Exception exception = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 								if (this.EventWarning != null)
 								{
-									this.EventWarning(this, string.Format("[4.1]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exception3.Message, exception3.GetType().ToString() }), new object[0]);
+									this.EventWarning(this, string.Format("[4.1]File copy failed from {0} to {1}: {3}:{2}", new object[] { sourcePath, destinationPath, exception.Message, exception.GetType().ToString() }), new object[0]);
 								}
 								this.skippedCount++;
 								return;
 							}
 							else
 							{
-								Kernel32.FileTimeToSystemTime(ref fILETIME2, out var systemTime);
-								Kernel32.FileTimeToSystemTime(ref fILETIME3, out var systemTime1);
+								Kernel32.FileTimeToSystemTime(ref sourceWriteTime, out var sourceTime);
+								Kernel32.FileTimeToSystemTime(ref destinationWriteTime, out var destinationTime);
 								// GetFileTime fills creation, last access and last write, so
-								// fILETIME2 and fILETIME3 hold the last-write times of the source
-								// and the destination. When the destination time carries no
-								// milliseconds, the source milliseconds are cleared to match. The
-								// two times are then compared on the same footing.
-								if (systemTime1.Milliseconds == 0)
+								// sourceWriteTime and destinationWriteTime hold the last-write
+								// times of the source and the destination. When the destination
+								// time carries no milliseconds, the source milliseconds are
+								// cleared to match. The two times are then compared on the same
+								// footing.
+								if (destinationTime.Milliseconds == 0)
 								{
-									systemTime.Milliseconds = 0;
-									Kernel32.SystemTimeToFileTime(ref systemTime, out fILETIME2);
+									sourceTime.Milliseconds = 0;
+									Kernel32.SystemTimeToFileTime(ref sourceTime, out sourceWriteTime);
 								}
 								// A file counts as unchanged only when its last-write time matches
 								// to the second and its size also matches. If either differs, the
 								// code falls through to a full copy that overwrites the
 								// destination.
-								if (this.isSame(systemTime, systemTime1))
+								if (this.isSame(sourceTime, destinationTime))
 								{
 									// The size comes from the find data taken when the file was
 									// listed from the snapshot. Because the snapshot is frozen, it
 									// still matches the source at copy time.
 									long size = sourceFileInfo.Size;
-									if (!Kernel32.GetFileSizeEx(intPtr1, out var fileSize))
+									if (!Kernel32.GetFileSizeEx(destinationHandle, out var fileSize))
 									{
 										this.skippedCount++;
-										Exception exceptionForHR1 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+										Exception exception = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 										if (this.EventWarning != null)
 										{
-											this.EventWarning(this, string.Format("[5]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, destinationPath, exceptionForHR1.Message, exceptionForHR1.GetType().ToString() }), new object[0]);
+											this.EventWarning(this, string.Format("[5]File copy failed from {0} to {1}: {3}:{2}", new object[] { sourcePath, destinationPath, exception.Message, exception.GetType().ToString() }), new object[0]);
 										}
-										Kernel32.CloseHandle(intPtr);
-										Kernel32.CloseHandle(intPtr1);
+										Kernel32.CloseHandle(sourceHandle);
+										Kernel32.CloseHandle(destinationHandle);
 										return;
 									}
 									else if (size == fileSize)
 									{
 										this.sameCount++;
-										Kernel32.CloseHandle(intPtr);
-										Kernel32.CloseHandle(intPtr1);
+										Kernel32.CloseHandle(sourceHandle);
+										Kernel32.CloseHandle(destinationHandle);
 										if (this.EventFileIO != null)
 										{
-											this.EventFileIO(this, new FileIOArgs(FileIOType.NoOperation, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+											this.EventFileIO(this, new FileIOArgs(FileIOType.NoOperation, sourceFileInfo.Name, sourceFileInfo.FilePath, destinationFolder, sourceFileInfo.Size));
 										}
 										return;
 									}
 								}
-								Kernel32.CloseHandle(intPtr);
-								Kernel32.CloseHandle(intPtr1);
+								Kernel32.CloseHandle(sourceHandle);
+								Kernel32.CloseHandle(destinationHandle);
 								if (this.EventFileIO != null)
 								{
-									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileStarted, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+									this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileStarted, sourceFileInfo.Name, sourceFileInfo.FilePath, destinationFolder, sourceFileInfo.Size));
 								}
-								if (!Kernel32.CopyFileW(str, destinationPath, false))
+								if (!Kernel32.CopyFileW(sourcePath, destinationPath, false))
 								{
 									if (this.EventFileIO != null)
 									{
-										this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileFailed, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+										this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileFailed, sourceFileInfo.Name, sourceFileInfo.FilePath, destinationFolder, sourceFileInfo.Size));
 									}
-									Exception exception4 = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
+									Exception exception = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 									if (this.EventWarning != null)
 									{
-										this.EventWarning(this, string.Format("[6]File copy failed from {0} to {1}: {3}:{2}", new object[] { str, str1, exception4.Message, exception4.GetType().ToString() }), new object[0]);
+										this.EventWarning(this, string.Format("[6]File copy failed from {0} to {1}: {3}:{2}", new object[] { sourcePath, destinationFolder, exception.Message, exception.GetType().ToString() }), new object[0]);
 									}
 									this.skippedCount++;
 									return;
@@ -1384,7 +1385,7 @@ namespace RalraLin.BackupAgent.vss
 								{
 									if (this.EventFileIO != null)
 									{
-										this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, str1, sourceFileInfo.Size));
+										this.EventFileIO(this, new FileIOArgs(FileIOType.CopyFileEnded, sourceFileInfo.Name, sourceFileInfo.FilePath, destinationFolder, sourceFileInfo.Size));
 									}
 									this.changedCount++;
 								}
@@ -1427,30 +1428,30 @@ namespace RalraLin.BackupAgent.vss
 			string str1 = "";
 			bool flag = false;
 			string str2 = "";
-			foreach (VssFileInfo fileList in this.fileList)
+			foreach (VssFileInfo item in this.fileList)
 			{
 				try
 				{
-					str = string.Concat(fileList.FilePath, "\\", fileList.Name);
+					str = string.Concat(item.FilePath, "\\", item.Name);
 					str1 = fullName ?? "";
 					if (str1[str1.Length - 1] != '\\')
 					{
 						str1 = string.Concat(str1, "\\");
 					}
-					foreach (VolumeMap volumeMa in this.volumeMap.Values)
+					foreach (VolumeMap volume in this.volumeMap.Values)
 					{
-						if (!str.StartsWith(volumeMa.ShadowPath))
+						if (!str.StartsWith(volume.ShadowPath))
 						{
 							continue;
 						}
 						string str3 = str ?? "";
-						str3 = str3.Replace(volumeMa.ShadowPath, volumeMa.Name.Substring(0, 1));
+						str3 = str3.Replace(volume.ShadowPath, volume.Name.Substring(0, 1));
 						str1 = string.Concat(str1, str3);
 						break;
 					}
 					if (this.createDirectories(str1))
 					{
-						this.syncFileCopy(fileList, str1);
+						this.syncFileCopy(item, str1);
 						int num1 = str1.LastIndexOf("\\");
 						if (num1 != -1)
 						{
@@ -1482,7 +1483,7 @@ namespace RalraLin.BackupAgent.vss
 
 		private void iterateFiles_Old(string path)
 		{
-			WIN32_FIND_DATA wINFINDDATum;
+			WIN32_FIND_DATA findData;
 			string str = path;
 			int num = path.LastIndexOf("\\");
 			if (num != -1)
@@ -1490,7 +1491,7 @@ namespace RalraLin.BackupAgent.vss
 				str = path.Remove(num);
 			}
 			path = Util.convertLongPath(path);
-			IntPtr intPtr = Kernel32.FindFirstFileW(path, out wINFINDDATum);
+			IntPtr intPtr = Kernel32.FindFirstFileW(path, out findData);
 			if (intPtr == Constants.INVALID_HANDLE_VALUE)
 			{
 				Exception exceptionForHR = Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
@@ -1503,29 +1504,29 @@ namespace RalraLin.BackupAgent.vss
 			{
 				do
 				{
-					if (wINFINDDATum.cFileName == ".")
+					if (findData.cFileName == ".")
 					{
 						continue;
 					}
-					if (wINFINDDATum.cFileName == "..")
+					if (findData.cFileName == "..")
 					{
 						continue;
 					}
 					string str1 = str ?? "";
-					string str2 = wINFINDDATum.cFileName ?? "";
+					string str2 = findData.cFileName ?? "";
 					if (str1[str1.Length - 1] != '\\')
 					{
 						str1 = string.Concat(str1, "\\");
 					}
 					str1 = string.Concat(str1, str2);
-					if ((wINFINDDATum.dwFileAttributes & 16) == 16)
+					if ((findData.dwFileAttributes & 16) == 16)
 					{
 						str1 = string.Concat(str1, "\\*");
 						this.iterateFiles_Old(str1);
 					}
 					else
 					{
-						VssFileInfo vssFileInfo = new VssFileInfo(str2, str, wINFINDDATum.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(wINFINDDATum), false);
+						VssFileInfo vssFileInfo = new VssFileInfo(str2, str, findData.ftCreationTime, Util.getFileSizeFromStructWIN32_FIND_DATA(findData), false);
 						// Contains compares entries, which keeps a file matched by several
 						// patterns from being queued twice.
 						if (!this.fileList.Contains(vssFileInfo))
@@ -1539,7 +1540,7 @@ namespace RalraLin.BackupAgent.vss
 						}
 					}
 				}
-				while (Kernel32.FindNextFileW(intPtr, out wINFINDDATum));
+				while (Kernel32.FindNextFileW(intPtr, out findData));
 				Kernel32.FindClose(intPtr);
 			}
 		}
