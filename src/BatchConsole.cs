@@ -16,7 +16,7 @@ namespace RalraLin.BackupAgent
 	{
 		void agent_Error(object source, string message, params object[] args)
 		{
-			string xmlMessage = String.Format("Vss agent error: [Source: {0}; Message: {1}]"
+			string eventMessage = String.Format("Vss agent error: [Source: {0}; Message: {1}]"
 				, source
 				, message
 			);
@@ -26,22 +26,22 @@ namespace RalraLin.BackupAgent
 			Exception except = (args[0] != null) ? (Exception) args[0] : null;
 
 			Trace.Indent();
-			Trace.WriteLine(xmlMessage);
+			Trace.WriteLine(eventMessage);
 
 			if ( except != null )
 			{
 				Trace.WriteLine("Stack trace: ");
 				// Each stack frame goes on its own trace line so the current indent applies to
 				// every line.
-				foreach ( string template in except.StackTrace.Split(new char[]{'\r','\n'}, StringSplitOptions.RemoveEmptyEntries) )
+				foreach ( string line in except.StackTrace.Split(new char[]{'\r','\n'}, StringSplitOptions.RemoveEmptyEntries) )
 				{
-					Trace.WriteLine(template);
+					Trace.WriteLine(line);
 				}
 			}
 
 			Trace.Unindent();
 
-			logEvent(EventLogEntryType.Error, xmlMessage);
+			logEvent(EventLogEntryType.Error, eventMessage);
 		}
 
 		void agent_EstimatedTime(object source, double bytesPerSecond, double timeDifference, long fileSize)
@@ -51,13 +51,13 @@ namespace RalraLin.BackupAgent
 
 		void agent_VssWarning(object source, string message, params object[] args)
 		{
-			string xmlMessage = String.Format("Vss agent warning: {0}", message);
+			string eventMessage = String.Format("Vss agent warning: {0}", message);
 
 			Trace.Indent();
-			Trace.WriteLine(xmlMessage);
+			Trace.WriteLine(eventMessage);
 			Trace.Unindent();
 
-			logEvent(EventLogEntryType.Warning, xmlMessage);
+			logEvent(EventLogEntryType.Warning, eventMessage);
 		}
 
 		/// <summary>

@@ -41,24 +41,24 @@ namespace RalraLin.BackupAgent
 
             // CreateSubKey opens or creates every level, so adding an existing name overwrites its
             // values and replaces the job held in memory.
-            RegistryKey slaveKey = Registry.LocalMachine.CreateSubKey(JobManager.REGISTRY_SUBKEY)
+            RegistryKey jobKey = Registry.LocalMachine.CreateSubKey(JobManager.REGISTRY_SUBKEY)
                       .CreateSubKey(JOB_SUBKEY).CreateSubKey(jobName);
-            slaveKey.SetValue("Type", jobType, RegistryValueKind.String);
+            jobKey.SetValue("Type", jobType, RegistryValueKind.String);
             // The bool is stored as DWord 1 or 0, and loadJobsFromRegistry treats only 1 as
             // enabled.
-            slaveKey.SetValue("Enabled", enabled, RegistryValueKind.DWord);
+            jobKey.SetValue("Enabled", enabled, RegistryValueKind.DWord);
             
             // The sources of an earlier addJob under this name go first, so none outlive it.
-            foreach (string name in slaveKey.GetValueNames())
+            foreach (string name in jobKey.GetValueNames())
                 if (name.StartsWith("Source"))
-                    slaveKey.DeleteValue(name);
+                    jobKey.DeleteValue(name);
 
             if (sourceDirectories != null)
             {
                 // Values are named Source0, Source1 and so on, and the loader reads back every
                 // value whose name starts with "Source".
                 for (int i = 0; i < sourceDirectories.Count; i++) 
-                    slaveKey.SetValue("Source" + i, sourceDirectories[i], RegistryValueKind.String);
+                    jobKey.SetValue("Source" + i, sourceDirectories[i], RegistryValueKind.String);
             }
 
             this.jobs[jobName] = job;
