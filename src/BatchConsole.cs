@@ -118,9 +118,9 @@ namespace RalraLin.BackupAgent
 		{
 			// Creating an event source needs administrative rights, so a first run without them
 			// fails here.
-			if ( !EventLog.SourceExists("RalraLin Backup Agent") )
+			if ( !EventLog.SourceExists(Program.EVENT_APPLICATION_NAME) )
 			{
-				EventLog.CreateEventSource("RalraLin Backup Agent", "Application");
+				EventLog.CreateEventSource(Program.EVENT_APPLICATION_NAME, Program.EVENT_LOG_CATEGORY);
 			}
 
 			// Event ids by type: Information 500, Error 501, FailureAudit 502, SuccessAudit 503,
@@ -146,7 +146,7 @@ namespace RalraLin.BackupAgent
 				break;
 			}
 
-			EventLog.WriteEntry("RalraLin Backup Agent", message, type, eventId, 1);
+			EventLog.WriteEntry(Program.EVENT_APPLICATION_NAME, message, type, eventId, 1);
 		}
 
 		public void runConsole()

@@ -647,9 +647,9 @@ namespace RalraLin.BackupAgent.Gui
         /// </summary>
         public static void logEvent(EventLogEntryType type, String message)
         {
-            if (!EventLog.SourceExists("RalraLin Backup Agent"))
+            if (!EventLog.SourceExists(Program.EVENT_APPLICATION_NAME))
             {
-                EventLog.CreateEventSource("RalraLin Backup Agent", "Application");
+                EventLog.CreateEventSource(Program.EVENT_APPLICATION_NAME, Program.EVENT_LOG_CATEGORY);
             }
 
             int evId = 500;
@@ -672,7 +672,7 @@ namespace RalraLin.BackupAgent.Gui
                     break;
             }
 
-            EventLog.WriteEntry("RalraLin Backup Agent", message, type, evId, 1);
+            EventLog.WriteEntry(Program.EVENT_APPLICATION_NAME, message, type, evId, 1);
         }
 
         private void InitializeComponent()
